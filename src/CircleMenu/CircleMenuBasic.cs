@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.UI;
+using CircleMenu.Utils;
+
+namespace CircleMenu
+{
+    public class CircleMenuBasic: MonoBehaviour
+    {
+        [Header("Root")]
+        [SerializeField] private GameObject _root;
+        CanvasGroup _canvasGroup;
+
+        /// <summary>
+        /// Stops any running fade first so an earlier fade cannot keep changing alpha against the
+        /// new one.
+        /// </summary>
+        protected void SetActive(bool value)
+        {
+            _root.SetActive(value);
+            StopAllCoroutines();
+            StartCoroutine(value? Fade.In(_canvasGroup, 1f, 0.5f) : Fade.Out(_canvasGroup, 0f, 0.5f));
+        }
+
+        private void Awake()
+        {
+            // The group is added at runtime and starts transparent, so the first fade-in starts
+            // from zero.
+            _canvasGroup = _root.AddComponent<CanvasGroup>();
+            _canvasGroup.alpha = 0f;
+            SetActive(false);
+        }
+    }
+}

@@ -14,7 +14,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Serialization.FillDefaults(so);
+            SerializedFields.FillDefaults(so);
             return so;
         }
     }

@@ -36,7 +36,7 @@ namespace UnityEngine
             var t = components.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
             t.gameObject = this;
             this.components.Add(t);
-            Scene.roots.Add(this);
+            SceneRoots.roots.Add(this);
             foreach (var c in components)
             {
                 if (c != typeof(RectTransform) && c != typeof(Transform))
@@ -53,7 +53,7 @@ namespace UnityEngine
         internal void MarkAsset()
         {
             isAsset = true;
-            Scene.roots.Remove(this);
+            SceneRoots.roots.Remove(this);
         }
 
         public Transform transform
@@ -114,7 +114,7 @@ namespace UnityEngine
             {
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (rt != null && rt != type && GetComponent(rt) == null)
+                    if (rt != null && rt != type && !rt.IsAbstract && GetComponent(rt) == null)
                         AddComponent(rt);
                 }
             }
@@ -282,7 +282,7 @@ namespace UnityEngine
             {
                 var path = name.TrimStart('/');
                 var first = path.Split('/')[0];
-                foreach (var root in Scene.roots.ToArray())
+                foreach (var root in SceneRoots.roots.ToArray())
                 {
                     if (root.name != first || !root.activeInHierarchy)
                         continue;
@@ -293,7 +293,7 @@ namespace UnityEngine
                 }
                 return null;
             }
-            return Scene.AllGameObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
+            return SceneRoots.AllGameObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
         }
 
         public static GameObject FindWithTag(string tag)
@@ -303,12 +303,12 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            return Scene.AllGameObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
+            return SceneRoots.AllGameObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return Scene.AllGameObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
+            return SceneRoots.AllGameObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
         }
 
         internal override void DestroyNow()
@@ -334,7 +334,7 @@ namespace UnityEngine
             var p = transform.parent;
             if (p != null)
                 p.children.Remove(transform);
-            Scene.roots.Remove(this);
+            SceneRoots.roots.Remove(this);
         }
 
         internal static void Flatten(GameObject go, List<GameObject> list)
@@ -353,7 +353,7 @@ namespace UnityEngine
     }
 
     // The one scene: its root objects, in creation order.
-    internal static class Scene
+    internal static class SceneRoots
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();
 

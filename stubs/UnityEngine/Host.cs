@@ -45,6 +45,7 @@ namespace UnityEngine
         {
             Attach();
             Time.Advance(deltaTime);
+            Input.BeginFrame();
             s_fixedAccumulator += Time.deltaTime;
             while (s_fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
             {
@@ -68,6 +69,7 @@ namespace UnityEngine
                 }
             }
             Debug.FlushMainThreadLogs();
+            Input.EndFrame();
         }
 
         public static void RunFrames(int count, float deltaTime = 1f / 60f)
@@ -134,9 +136,9 @@ namespace UnityEngine
         public static void Reset()
         {
             Attach();
-            foreach (var root in Scene.roots.ToArray())
+            foreach (var root in SceneRoots.roots.ToArray())
                 root.DestroyNow();
-            Scene.roots.Clear();
+            SceneRoots.roots.Clear();
             Lifecycle.all.Clear();
             Coroutines.running.Clear();
             Invokes.Clear();
@@ -145,6 +147,7 @@ namespace UnityEngine
             s_fixedAccumulator = 0f;
             quitRequested = false;
             Time.Reset();
+            Input.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
         }

@@ -24,7 +24,7 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             var obj = JsonConvert.DeserializeObject(json, type);
-            Serialization.FillDefaults(obj);
+            SerializedFields.FillDefaults(obj);
             return obj;
         }
 

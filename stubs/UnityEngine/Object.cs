@@ -46,10 +46,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            var o = other as Object;
-            if (o == null && other != null)
-                return false;
-            return this == o;
+            return ReferenceEquals(this, other) || other == null && destroyed;
         }
 
         public override string ToString()
@@ -149,7 +146,7 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var list = new List<Object>();
-            foreach (var go in Scene.AllGameObjects())
+            foreach (var go in SceneRoots.AllGameObjects())
             {
                 if (!includeInactive && !go.activeInHierarchy)
                     continue;

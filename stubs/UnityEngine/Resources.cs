@@ -78,8 +78,8 @@ namespace UnityEngine
             else if (!type.IsAbstract && typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
             {
                 // Art and other engine assets: a blank placeholder of the asked type.
-                asset = (Object)Serialization.New(type);
-                Serialization.FillDefaults(asset);
+                asset = (Object)SerializedFields.New(type);
+                SerializedFields.FillDefaults(asset);
             }
             else
             {
@@ -101,6 +101,7 @@ namespace UnityEngine
     {
         private const int FillDepth = 3;
         private static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
+        private static readonly HashSet<GameObject> s_made = new HashSet<GameObject>();
 
         internal static Type FindType(string name)
         {
@@ -180,6 +181,7 @@ namespace UnityEngine
                 foreach (var c in go.components.ToArray())
                     FillReferences(root, c, 0);
             }
+            s_made.Clear();
             return root;
         }
 
@@ -207,7 +209,7 @@ namespace UnityEngine
         {
             foreach (var c in go.components)
             {
-                var f = Serialization.Fields(c.GetType()).FirstOrDefault(x => x.Name == field);
+                var f = SerializedFields.Fields(c.GetType()).FirstOrDefault(x => x.Name == field);
                 if (f == null)
                     continue;
                 f.SetValue(c, Convert(root, f.FieldType, value));
@@ -218,11 +220,11 @@ namespace UnityEngine
 
         private static object Convert(GameObject root, Type type, string value)
         {
-            var et = Serialization.ElementType(type);
+            var et = SerializedFields.ElementType(type);
             if (et != null && typeof(Object).IsAssignableFrom(et))
             {
                 var items = value.Split(',').Select(s => Convert(root, et, s.Trim())).ToArray();
-                var list = (IList)Serialization.New(type.IsArray ? typeof(List<>).MakeGenericType(et) : type);
+                var list = (IList)SerializedFields.New(type.IsArray ? typeof(List<>).MakeGenericType(et) : type);
                 foreach (var i in items)
                     list.Add(i);
                 if (!type.IsArray)
@@ -251,14 +253,15 @@ namespace UnityEngine
             return name.TrimStart('_').ToLowerInvariant();
         }
 
-        // Fills each null reference field: a child of that name, else a new child carrying the component, else a placeholder asset.
+        // Fills each null reference field of the project's scripts: a child of that name, else a new child
+        // carrying the component, else a placeholder asset. The engine's own components keep Unity's defaults.
         private static void FillReferences(GameObject root, Component c, int depth)
         {
-            Serialization.FillDefaults(c);
-            foreach (var f in Serialization.Fields(c.GetType()))
+            SerializedFields.FillDefaults(c);
+            foreach (var f in SerializedFields.Fields(c.GetType()))
             {
                 var t = f.FieldType;
-                if (!typeof(Object).IsAssignableFrom(t) || f.GetValue(c) is Object existing && existing != null)
+                if (!typeof(Object).IsAssignableFrom(t) || f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(c) is Object existing && existing != null)
                     continue;
                 if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
                 {
@@ -271,6 +274,7 @@ namespace UnityEngine
                     if (depth >= FillDepth || t.IsAbstract)
                         continue;
                     var child = Child(c.gameObject, f.Name);
+                    s_made.Add(child);
                     if (t == typeof(GameObject))
                     {
                         f.SetValue(c, child);
@@ -283,19 +287,20 @@ namespace UnityEngine
                 }
                 else if (!t.IsAbstract)
                 {
-                    var asset = (Object)Serialization.New(t);
+                    var asset = (Object)SerializedFields.New(t);
                     asset.name = f.Name;
-                    Serialization.FillDefaults(asset);
+                    SerializedFields.FillDefaults(asset);
                     f.SetValue(c, asset);
                 }
             }
         }
 
+        // Only the children that the file names; those made for other fields are not shared.
         private static GameObject Named(GameObject root, string key)
         {
             var all = new List<GameObject>();
             GameObject.Flatten(root, all);
-            return all.Skip(1).FirstOrDefault(g => Key(g.name) == key);
+            return all.Skip(1).FirstOrDefault(g => Key(g.name) == key && !s_made.Contains(g));
         }
     }
 }

@@ -159,12 +159,12 @@ namespace UnityEngine
             if (_parent != null)
                 _parent.children.Remove(this);
             else
-                Scene.roots.Remove(gameObject);
+                SceneRoots.roots.Remove(gameObject);
             _parent = p;
             if (p != null)
                 p.children.Add(this);
             else if (!gameObject.isAsset)
-                Scene.roots.Add(gameObject);
+                SceneRoots.roots.Add(gameObject);
             if (worldPositionStays)
             {
                 var ps = p == null ? Vector3.one : p.lossyScale;
@@ -345,7 +345,7 @@ namespace UnityEngine
 
         public int GetSiblingIndex()
         {
-            return _parent == null ? Scene.roots.IndexOf(gameObject) : _parent.children.IndexOf(this);
+            return _parent == null ? SceneRoots.roots.IndexOf(gameObject) : _parent.children.IndexOf(this);
         }
 
         public void SetSiblingIndex(int index)

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    internal static class Serialization
+    internal static class SerializedFields
     {
         private const int MaxDepth = 10;
         private static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
@@ -154,8 +154,8 @@ namespace UnityEngine
             var sourceGo = original as GameObject ?? (original as Component)?.gameObject;
             if (sourceGo == null)
             {
-                var asset = (Object)Serialization.New(original.GetType());
-                Serialization.CopyFields(original, asset, x => x);
+                var asset = (Object)SerializedFields.New(original.GetType());
+                SerializedFields.CopyFields(original, asset, x => x);
                 asset.name = original.name + "(Clone)";
                 return asset;
             }
@@ -164,10 +164,10 @@ namespace UnityEngine
             foreach (var pair in map.ToArray())
             {
                 if (pair.Key is Component && !(pair.Key is Transform) || pair.Key is RectTransform)
-                    Serialization.CopyFields(pair.Key, pair.Value, x => x != null && map.TryGetValue(x, out var m) ? m : x);
+                    SerializedFields.CopyFields(pair.Key, pair.Value, x => x != null && map.TryGetValue(x, out var m) ? m : x);
             }
             foreach (var c in map.Values.OfType<Component>())
-                Serialization.FillDefaults(c);
+                SerializedFields.FillDefaults(c);
             root.name = sourceGo.name + "(Clone)";
             var t = root.transform;
             if (worldSpace && parent != null)

@@ -1,0 +1,216 @@
+// Stand-in for the screen, mouse and keyboard: console commands that show the UI and send input through the event system.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public static class ConsoleScreen
+    {
+        private static readonly Queue<(string title, Action<string> answer)> s_questions = new Queue<(string, Action<string>)>();
+
+        // A question, such as a file dialog's: the next line answers it instead of being a command.
+        public static void Ask(string title, Action<string> answer)
+        {
+            Console.Out.WriteLine(title);
+            s_questions.Enqueue((title, answer));
+        }
+
+        // Runs one line and gives what it prints.
+        public static string Execute(string line)
+        {
+            if (s_questions.Count > 0)
+            {
+                s_questions.Dequeue().answer(line.Trim());
+                return "";
+            }
+            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return "";
+            var arg = parts.Length > 1 ? parts[1] : "";
+            var rest = parts.Length > 2 ? parts[2] : "";
+            switch (parts[0])
+            {
+                case "tree":
+                    return Tree();
+                case "click":
+                    return Click(arg);
+                case "type":
+                    return Type(arg, rest);
+                case "set":
+                    return Set(arg, rest);
+                case "key":
+                    if (!Enum.TryParse(arg, true, out KeyCode key))
+                        return "unknown key " + arg;
+                    Input.PressKey(key, rest.Length > 0 ? Number(rest) : 0f);
+                    return "";
+                case "mouse":
+                    return Mouse(arg, rest);
+                case "wait":
+                    Host.RunUntil(() => false, Number(arg));
+                    return "";
+                default:
+                    return "unknown command: " + parts[0] + " (tree, click, type, set, key, mouse, wait)";
+            }
+        }
+
+        private static float Number(string s)
+        {
+            return float.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        private static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        private static IEnumerable<GameObject> ActiveUI()
+        {
+            return SceneRoots.AllGameObjects().Where(g => g.activeInHierarchy && g.transform is RectTransform);
+        }
+
+        // The active object whose path is PATH, or ends with /PATH.
+        private static GameObject Find(string path)
+        {
+            return ActiveUI().FirstOrDefault(g => PathOf(g.transform) == path)
+                ?? ActiveUI().FirstOrDefault(g => PathOf(g.transform).EndsWith("/" + path));
+        }
+
+        private static string Describe(GameObject g)
+        {
+            var sb = new StringBuilder();
+            foreach (var c in g.components)
+            {
+                switch (c)
+                {
+                    case TMP_InputField f:
+                        sb.Append(" [input \"").Append(f.text).Append("\"]");
+                        break;
+                    case TMP_Dropdown d:
+                        sb.Append(" [dropdown ").Append(d.value).Append(": ")
+                            .Append(string.Join(" | ", d.options.Select(o => o.text))).Append(']');
+                        break;
+                    case Toggle t:
+                        sb.Append(t.isOn ? " [toggle on]" : " [toggle off]");
+                        break;
+                    case Slider s:
+                        sb.Append(" [slider ").Append(s.value.ToString(CultureInfo.InvariantCulture)).Append(" in ")
+                            .Append(s.minValue.ToString(CultureInfo.InvariantCulture)).Append("..")
+                            .Append(s.maxValue.ToString(CultureInfo.InvariantCulture)).Append(']');
+                        break;
+                    case Button _:
+                        sb.Append(" [button]");
+                        break;
+                    case TMP_Text text when !IsInsideField(g):
+                        sb.Append(" \"").Append(text.text).Append('"');
+                        break;
+                    case Text text:
+                        sb.Append(" \"").Append(text.text).Append('"');
+                        break;
+                    case IPointerClickHandler _ when !(c is Selectable):
+                    case IPointerDownHandler _ when !(c is Selectable):
+                        sb.Append(" [clickable]");
+                        break;
+                }
+                if (c is Selectable sel && !sel.interactable)
+                    sb.Append(" (disabled)");
+            }
+            return sb.ToString();
+        }
+
+        private static bool IsInsideField(GameObject g)
+        {
+            return g.GetComponentInParent<TMP_InputField>() != null;
+        }
+
+        private static string Tree()
+        {
+            var sb = new StringBuilder();
+            foreach (var g in ActiveUI())
+            {
+                var d = Describe(g);
+                if (d.Length > 0)
+                    sb.Append(PathOf(g.transform)).Append(d).Append('\n');
+            }
+            return sb.ToString();
+        }
+
+        private static PointerEventData Pointer(GameObject g, int button)
+        {
+            var rt = (RectTransform)g.transform;
+            var p = rt.TransformPoint(rt.rect.center);
+            var screen = new Vector2(p.x, p.y);
+            return new PointerEventData(EventSystem.current)
+            {
+                position = screen,
+                pressPosition = screen,
+                pointerId = -1 - button,
+                button = (PointerEventData.InputButton)button
+            };
+        }
+
+        private static string Click(string path)
+        {
+            var g = Find(path);
+            if (g == null)
+                return "no active object " + path;
+            var data = Pointer(g, 0);
+            var pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(g, data, (h, e) => h.OnPointerDown((PointerEventData)e)) ?? g;
+            data.pointerPress = pressed;
+            ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(pressed, data, (h, e) => h.OnPointerUp((PointerEventData)e));
+            var clicked = ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(g, data, (h, e) => h.OnPointerClick((PointerEventData)e));
+            return clicked == null && pressed == g && g.GetComponent<IPointerDownHandler>() == null ? "nothing to click at " + path : "";
+        }
+
+        private static string Type(string path, string text)
+        {
+            var g = Find(path);
+            var field = g == null ? null : g.GetComponentInChildren<TMP_InputField>();
+            if (field == null)
+                return "no input field at " + path;
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+            field.onSubmit.Invoke(text);
+            return "";
+        }
+
+        private static string Set(string path, string value)
+        {
+            var g = Find(path);
+            if (g == null)
+                return "no active object " + path;
+            if (g.GetComponent<Slider>() is Slider s)
+            {
+                s.value = Number(value);
+            }
+            else if (g.GetComponent<TMP_Dropdown>() is TMP_Dropdown d)
+            {
+                var i = d.options.FindIndex(o => o.text == value);
+                d.value = i >= 0 ? i : int.Parse(value, CultureInfo.InvariantCulture);
+            }
+            else if (g.GetComponent<Toggle>() is Toggle t)
+            {
+                t.isOn = value == "on" || value == "true" || value == "1";
+            }
+            else
+            {
+                return "nothing to set at " + path;
+            }
+            return "";
+        }
+
+        private static string Mouse(string button, string rest)
+        {
+            var b = button == "right" ? 1 : button == "middle" ? 2 : button == "left" ? 0 : int.Parse(button, CultureInfo.InvariantCulture);
+            var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (xy.Length == 2)
+                Input.mousePosition = new Vector3(Number(xy[0]), Number(xy[1]), 0f);
+            Input.PressKey(KeyCode.Mouse0 + b);
+            return "";
+        }
+    }
+}

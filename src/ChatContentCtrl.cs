@@ -245,7 +245,7 @@ public class ChatContentCtrl : MonoBehaviour
         }
         else
         {
-            response.text += TextManager.GetText("<color=#98EAFF>语音转译中...<color>\n");
+            response.text += TextManager.GetText("<color=#98EAFF>语音转译中...</color>\n");
             ManualMicroPhoneCtrl.Instance.EndRecord((string text, bool success) =>
             {
                 if (success)

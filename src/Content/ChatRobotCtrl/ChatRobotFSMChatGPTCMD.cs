@@ -1,7 +1,5 @@
 using Content.Scritps.Commond;
-using Content.Scritps.TTSRoute;
 using FSM;
-using Table;
 
 namespace Content.ChatRobotCtrl
 {

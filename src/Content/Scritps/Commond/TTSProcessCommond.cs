@@ -192,10 +192,11 @@ namespace Content.Scritps.Commond
             }
             else
             {
-                // The piece is removed after the request is made. If the callback ran
-                // synchronously, contents[0] would already be the next piece when it is removed.
-                TTSCtrl.RecognizeText(contents[0], contentToken, speakderId, OnvitsResponse);
+                // The piece is removed before the request is made, so a callback that comes back at
+                // once goes on to the next piece.
+                var content = contents[0];
                 contents.RemoveAt(0);
+                TTSCtrl.RecognizeText(content, contentToken, speakderId, OnvitsResponse);
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Content.Scritps
         void OnImportAddFile(WifiFileItem obj)
         {
             //不存在这个资源才能够添加进来
-            var resName = Path.GetFileName(obj.filePath);
+            var resName = Path.GetFileNameWithoutExtension(obj.filePath);
             // A file whose name matches an existing resource is refused.
             if (DictDataManager.Instance.HasResItemByName(resName))
             {

@@ -7,6 +7,16 @@ namespace Content.Scritps
     /// </summary>
     public abstract class NFSOProcessItem
     {
+        public enum ProcessType
+        {
+            ResItem,
+            UnZipFileSuccess,
+            WIFIUploadFiles,
+            ExportPMX,
+            CustomSettingLanguage,
+            CaptureRes
+        }
+
         public abstract ProcessType processType { get; }
     }
 

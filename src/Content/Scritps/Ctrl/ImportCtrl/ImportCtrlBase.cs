@@ -560,7 +560,6 @@ namespace Content.Scritps.Ctrl.ImportCtrl
 
         /// <summary>
         /// A new instance is created on each call, and its catalogue is empty until LoadDict.
-        /// SkinPart and any other unlisted type throw ArgumentOutOfRangeException.
         /// </summary>
         public static ImportCtrlBase GetCtrl(ItemType itemType)
         {
@@ -587,6 +586,9 @@ namespace Content.Scritps.Ctrl.ImportCtrl
                     break;
                 case ItemType.EnvColor:
                     ctrlBase = new EnvColorImportCtrl();
+                    break;
+                case ItemType.SkinPart:
+                    ctrlBase = new SkinPartImportCtrl();
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(itemType));

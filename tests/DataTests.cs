@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using Content.Scritps;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class DataTests : EngineTest
+    {
+        public DataTests()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        [Fact]
+        public void UnZipDecodesShiftJisNamesAndSkipsEntriesThatClimbOut()
+        {
+            var zipPath = Path.Combine(Application.persistentDataPath, "model.zip");
+            using (var file = File.Create(zipPath))
+            using (var zip = new ZipArchive(file, ZipArchiveMode.Create, false, Encoding.GetEncoding(932)))
+            {
+                Write(zip, "モデル/初音ミク.pmx", "pmx");
+                Write(zip, "モデル/readme.txt", "read me");
+                Write(zip, "../outside.txt", "evil");
+            }
+            var target = Path.Combine(dataDir, "res", "avators", "model");
+
+            var files = UnZipFileUtil.UnZip(File.ReadAllBytes(zipPath), zipPath, target);
+
+            Assert.Equal(new[] { target + "/モデル/初音ミク.pmx", target + "/モデル/readme.txt" }, files);
+            Assert.Equal("pmx", File.ReadAllText(Path.Combine(target, "モデル", "初音ミク.pmx")));
+            Assert.False(File.Exists(Path.Combine(dataDir, "res", "avators", "outside.txt")));
+        }
+
+        private static void Write(ZipArchive zip, string name, string text)
+        {
+            using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+            {
+                writer.Write(text);
+            }
+        }
+
+        [Theory]
+        [InlineData("このモデルを使用する際は、規約を守ってください。", 932)]
+        [InlineData("这是一个模型的使用说明，请遵守规则。", 936)]
+        [InlineData("Use of this model: credit the author.", 65001)]
+        public void UnZipUniversalDetectorFindsTheLicenceEncoding(string text, int codePage)
+        {
+            var bytes = codePage == 65001 ? Encoding.UTF8.GetBytes(text) : Encoding.GetEncoding(codePage).GetBytes(text);
+
+            var encoding = UnZipFileUtil.UnZipUniversalDetector(new List<byte[]> { bytes });
+
+            Assert.Equal(codePage, encoding.CodePage);
+            Assert.Equal(text, encoding.GetString(bytes));
+        }
+
+        [Fact]
+        public void FrameRateSettingsApplyAndAreStoredInPlayerPrefs()
+        {
+            DebugSetting.TargetPhysicsFPS = 100;
+            DebugSetting.TargetRenderFPS = 30;
+            DebugSetting.physicType = PhysicType.MagicCloth2;
+
+            Assert.Equal(0.01f, Time.fixedDeltaTime, 5);
+            Assert.Equal(30, Application.targetFrameRate);
+            Assert.Equal(100, DebugSetting.TargetPhysicsFPS);
+            var prefs = File.ReadAllText(Path.Combine(dataDir, "PlayerPrefs.json"));
+            Assert.Contains("DebugSetting_TargetPhysicsFPS", prefs);
+            Assert.Equal((int)PhysicType.MagicCloth2, PlayerPrefs.GetInt("DebugSetting_PhysicType"));
+        }
+
+        [Fact]
+        public void PoolHandsBackReturnedObjectsAndCopiesTheTemplateWhenAllAreBusy()
+        {
+            var template = Util.InstanceGameObject("ReflectionRenderer");
+            var pool = new PoolTmplateGameobject(template, "ReflectionRenderer");
+            Assert.False(pool.CanReleaseClear());
+
+            var copy = pool.TryGetValue();
+            Assert.NotSame(template, copy);
+            pool.PoolDestroy(template);
+            Assert.Same(template, pool.TryGetValue());
+            pool.PoolDestroy(template);
+            pool.PoolDestroy(copy);
+            Assert.False(copy.activeSelf);
+            Assert.True(pool.CanReleaseClear());
+
+            pool.ReleaseCacheObject();
+            Host.Frame();
+            Assert.True(template == null);
+            Assert.Null(pool.TryGetValue());
+        }
+
+        [Fact]
+        public void UtilResetsTransformsSetsLayersAndAddsAComponentOnce()
+        {
+            var root = new GameObject("root");
+            var child = new GameObject("child");
+            child.transform.SetParent(root.transform);
+            child.transform.localPosition = new Vector3(1, 2, 3);
+            child.transform.localScale = new Vector3(2, 2, 2);
+
+            child.transform.ResetTrans();
+            root.SetLayerRecursively(LayerMask.NameToLayer("Avatar"));
+            var first = root.AddMissingComponent<Camera>();
+
+            Assert.Equal(Vector3.zero, child.transform.localPosition);
+            Assert.Equal(Vector3.one, child.transform.localScale);
+            Assert.Equal(LayerMask.NameToLayer("Avatar"), child.layer);
+            Assert.Same(first, Util.AddMissingComponent<Camera>(root));
+            Assert.Equal("1.50KB", Util.GetFileSize(1536));
+        }
+    }
+}

@@ -1,6 +1,15 @@
 // Stand-in for Unity's engine: Camera, with projection math over the fixed screen; rendering does nothing.
 namespace UnityEngine
 {
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        Color = 2,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
@@ -11,6 +20,8 @@ namespace UnityEngine
         public int cullingMask = -1;
         public Color backgroundColor;
         public float depth;
+        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public RenderTexture targetTexture;
 
         public static Camera main
         {

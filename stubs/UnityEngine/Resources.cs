@@ -205,17 +205,38 @@ namespace UnityEngine
             return t.gameObject;
         }
 
+        // `m_IsActive` is the object's own flag; `a.b` sets field b inside the serialized field a.
         private static void SetValue(GameObject root, GameObject go, string field, string value)
         {
-            foreach (var c in go.components)
+            if (field == "m_IsActive")
             {
-                var f = SerializedFields.Fields(c.GetType()).FirstOrDefault(x => x.Name == field);
-                if (f == null)
-                    continue;
-                f.SetValue(c, Convert(root, f.FieldType, value));
+                go.SetActive(bool.Parse(value));
                 return;
             }
+            var path = field.Split('.');
+            foreach (var c in go.components)
+            {
+                if (SetPath(root, c, path, 0, value))
+                    return;
+            }
             throw new InvalidOperationException("Prefab sets an unknown field: " + go.name + "." + field);
+        }
+
+        private static bool SetPath(GameObject root, object target, string[] path, int i, string value)
+        {
+            var f = SerializedFields.Fields(target.GetType()).FirstOrDefault(x => x.Name == path[i]);
+            if (f == null)
+                return false;
+            if (i == path.Length - 1)
+            {
+                f.SetValue(target, Convert(root, f.FieldType, value));
+                return true;
+            }
+            var inner = f.GetValue(target) ?? SerializedFields.New(f.FieldType);
+            if (!SetPath(root, inner, path, i + 1, value))
+                return false;
+            f.SetValue(target, inner);
+            return true;
         }
 
         private static object Convert(GameObject root, Type type, string value)

@@ -75,6 +75,11 @@ namespace Content.MicroPhone
                 var cancellation = SpeechSynthesisCancellationDetails.FromResult(result);
                 response.error = cancellation?.ErrorDetails ?? result.Reason.ToString();
                 Debug.LogError("CANCELED: " + response.error);
+                // Without the user's own key the trial has ended: the chat pages show the notice.
+                if (cancellation?.ErrorCode == CancellationErrorCode.AuthenticationFailure)
+                {
+                    GlobalInteraction.Invoke(GlobalInteractionMessageId.StartRecieveTextFromChatGPT, true);
+                }
             }
             try
             {

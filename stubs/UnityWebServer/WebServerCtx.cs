@@ -12,7 +12,7 @@ namespace UnityWebServer
     public class WebServerCtx : MonoBehaviour
     {
         private const string PortVariable = "WIFI_UPLOAD_PORT";
-        private const string UploadDirName = "WifiUpload";
+        private const string UploadDirName = "wifiUpload";
 
         public string listen_ip = "127.0.0.1";
         public int port = 8080;

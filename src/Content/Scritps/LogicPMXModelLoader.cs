@@ -31,7 +31,7 @@ namespace Content.Scritps
             return model;
         }
 
-        public static async Task<Transform> LoadAvatarModelData(string file, byte[] datas, bool meshSplit)
+        public static async Task<Transform> LoadAvatarModelData(string file, byte[] datas = null, bool meshSplit = false)
         {
             var modelName = Path.GetFileNameWithoutExtension(file);
 
@@ -96,7 +96,7 @@ namespace Content.Scritps
 
         public static async Task<string> ExportSMRS(List<SkinnedMeshRenderer> skins, string dir, string fileName)
         {
-            return "";
+            return new COM3D2.ModelExportMMD.PmxExporter(dir, fileName, "ExportFromVRDancer").Export(skins);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             //do not thing
         }
 
-        public CameraPoseCtrl(GameObject go, BaseCtrl dependency) : base(dependency)
+        public CameraPoseCtrl(GameObject go, BaseCtrl dependency = null) : base(dependency)
         {
             resObject = go;
         }

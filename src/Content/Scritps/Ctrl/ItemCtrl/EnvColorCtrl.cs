@@ -9,7 +9,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
     /// </summary>
     public class EnvColorCtrl : BaseCtrl
     {
-        public EnvColorCtrl(BaseCtrl dependency) : base(dependency)
+        public EnvColorCtrl(BaseCtrl dependency = null) : base(dependency)
         {
             // An empty root object is created so Destroy has something of its own to remove.
             ctrlRoot = new GameObject("env");

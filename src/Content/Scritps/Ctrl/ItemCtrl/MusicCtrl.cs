@@ -21,7 +21,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             //do not thing
         }
 
-        public MusicCtrl(GameObject _root, BaseCtrl dependency) : base(dependency)
+        public MusicCtrl(GameObject _root, BaseCtrl dependency = null) : base(dependency)
         {
             resObject = _root;
             _audioSource = resObject.GetComponent<AudioSource>();

@@ -13,7 +13,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
     {
         private Dictionary<ItemType, BaseCtrl> ctrls = new Dictionary<ItemType, BaseCtrl>();
 
-        public SceneAvatarCtrl(BaseCtrl dependency)
+        public SceneAvatarCtrl(BaseCtrl dependency = null)
         {
             // The avatar is added first and has no dependency; the expression and pose controls
             // read its loaded object. The dependency parameter is not used.

@@ -230,7 +230,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
 
         public override ItemType itemType => ItemType.Scene;
 
-        public SceneCtrl(BaseCtrl dependency) : base(dependency)
+        public SceneCtrl(BaseCtrl dependency = null) : base(dependency)
         {
             ctrlRoot = new GameObject("scene");
         }

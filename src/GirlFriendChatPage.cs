@@ -4,8 +4,6 @@ using Content;
 using Content.Scritps;
 using Content.Scritps.Commond;
 using Content.Scritps.Ctrl.ItemCtrl;
-using Content.Scritps.Ctrl.PoseCtrl;
-using Content.Scritps.DrivenCtrl;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

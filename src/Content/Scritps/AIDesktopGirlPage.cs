@@ -3,8 +3,6 @@ using Content.ChatRobotCtrl;
 using Content.Scritps;
 using Content.Scritps.Commond;
 using Content.Scritps.Ctrl.ItemCtrl;
-using Content.Scritps.SceneAvatar;
-using Content.Scritps.VMD;
 using Kirurobo;
 using UniGLTF;
 using UnityEngine;

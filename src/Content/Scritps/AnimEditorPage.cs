@@ -1,6 +1,5 @@
 using System;
 using Content.Scritps;
-using Content.Scritps.SceneAvatar.Anim;
 using UnityEngine;
 using MILAREL.UI;
 

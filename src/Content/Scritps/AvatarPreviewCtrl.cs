@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Content.Scritps.SceneAvatar;
 using UnityEngine;
 using UnityEngine.UI;
 using MILAREL.UI;

@@ -1,5 +1,4 @@
 using System;
-using Content.Scritps.Charactor;
 using UnityVMDReader;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Content.Scritps.Charactor;
 using Content.Scritps.Ctrl.ImportCtrl;
 using Pixiv.VroidSdk.Api.DataModel;
 using RuntimeInspectorNamespace;

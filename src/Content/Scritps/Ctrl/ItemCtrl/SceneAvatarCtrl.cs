@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Content.Scritps.Charactor;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
     /// <summary>
     /// This controller only supplies itemType and passes the dependency to BaseCtrl.
     /// </summary>
-    public class SkinPartCtrl : BaseCtrl
+    public abstract class SkinPartCtrl : BaseCtrl
     {
         public SkinPartCtrl(BaseCtrl dependency) : base(dependency)
         {

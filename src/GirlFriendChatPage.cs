@@ -1,6 +1,7 @@
 using System;
 using ChatGPTWrapper;
 using Content;
+using ChatRobotCtrl = Content.ChatRobotCtrl;
 using Content.Scritps;
 using Content.Scritps.Commond;
 using Content.Scritps.Ctrl.ItemCtrl;

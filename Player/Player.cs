@@ -48,7 +48,8 @@ public static class Player
     public static void CreateMainScene()
     {
         Host.Attach();
-        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraInterController), typeof(AudioListener));
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraInterController), typeof(AudioListener),
+            typeof(UnityVMDReader.UnityVMDCameraPlayer), typeof(RuntimeGizmos.TransformGizmo));
         camera.tag = "MainCamera";
         camera.transform.SetPositionAndRotation(new Vector3(0f, 1.3f, 2.5f), Quaternion.Euler(0f, 180f, 0f));
         new GameObject("AvatarRoot");

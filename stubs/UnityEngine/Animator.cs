@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine: Animator, its controllers, Avatar, AnimationClip and HumanBodyBones; nothing is animated.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -130,9 +131,12 @@ namespace UnityEngine
             m_State = stateName;
         }
 
+        // Without an avatar asset, as on a prefab file, the descendants named after the bones are the avatar.
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
         {
-            if (m_Avatar == null || !m_Avatar.humanBones.TryGetValue(humanBoneId, out var path))
+            if (m_Avatar == null)
+                return GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == humanBoneId.ToString());
+            if (!m_Avatar.humanBones.TryGetValue(humanBoneId, out var path))
                 return null;
             return path.Length == 0 ? transform : transform.Find(path);
         }

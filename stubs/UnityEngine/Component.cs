@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         internal GameObject _gameObject;
         internal bool awoken;
-        internal bool isOn;
+        internal bool running;
         internal bool started;
 
         public GameObject gameObject
@@ -183,7 +183,7 @@ namespace UnityEngine
 
         public bool isActiveAndEnabled
         {
-            get { return isOn; }
+            get { return running; }
         }
 
         internal void SetEnabledSilently(bool value)

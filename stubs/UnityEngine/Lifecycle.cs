@@ -90,13 +90,13 @@ namespace UnityEngine
                 active = c.gameObject.activeInHierarchy;
             }
             var on = active && ((Behaviour)c).enabled;
-            if (on && !c.isOn)
+            if (on && !c.running)
             {
-                c.isOn = true;
+                c.running = true;
                 if (c is MonoBehaviour)
                     Send(c, "OnEnable");
             }
-            else if (!on && c.isOn)
+            else if (!on && c.running)
             {
                 Disable(c, !active);
             }
@@ -104,9 +104,9 @@ namespace UnityEngine
 
         internal static void Disable(Component c, bool stopCoroutines)
         {
-            if (c.isOn)
+            if (c.running)
             {
-                c.isOn = false;
+                c.running = false;
                 if (c is MonoBehaviour)
                     Send(c, "OnDisable");
             }
@@ -127,7 +127,7 @@ namespace UnityEngine
         {
             foreach (var c in all.ToArray())
             {
-                if (c.destroyed || !c.isOn)
+                if (c.destroyed || !c.running)
                     continue;
                 if (start)
                 {

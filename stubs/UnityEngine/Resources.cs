@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -265,7 +266,61 @@ namespace UnityEngine
                 return value;
             if (type.IsEnum && !value.StartsWith("\""))
                 return Enum.Parse(type, value);
-            return JsonConvert.DeserializeObject(value, type);
+            return JsonConvert.DeserializeObject(value, type, new JsonSerializerSettings { ContractResolver = new FieldResolver(root) });
+        }
+
+        // JSON over Unity's serialized fields, where an object reference is the path of a child.
+        private sealed class FieldResolver : DefaultContractResolver
+        {
+            private readonly GameObject _root;
+
+            public FieldResolver(GameObject root)
+            {
+                _root = root;
+            }
+
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                return SerializedFields.Fields(type).Select(f =>
+                {
+                    var p = CreateProperty(f, memberSerialization);
+                    p.Readable = p.Writable = true;
+                    return p;
+                }).ToList();
+            }
+
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                var contract = base.CreateContract(objectType);
+                if (typeof(Object).IsAssignableFrom(objectType))
+                    contract.Converter = new PathConverter(_root);
+                return contract;
+            }
+        }
+
+        private sealed class PathConverter : JsonConverter
+        {
+            private readonly GameObject _root;
+
+            public PathConverter(GameObject root)
+            {
+                _root = root;
+            }
+
+            public override bool CanConvert(Type objectType)
+            {
+                return typeof(Object).IsAssignableFrom(objectType);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                return Convert(_root, objectType, (string)reader.Value);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         private static string Key(string name)

@@ -119,7 +119,7 @@ namespace UnityEngine
         private static void Emit(string condition, string trace, LogType type)
         {
             var prefix = type == LogType.Log ? "" : type + ": ";
-            Console.Out.WriteLine(prefix + condition);
+            Console.Out.WriteLine(prefix + (type == LogType.Exception ? trace : condition));
             Application.RaiseThreaded(condition, trace, type);
             if (Host.IsMainThread)
                 Application.RaiseMain(condition, trace, type);

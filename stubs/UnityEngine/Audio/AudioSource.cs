@@ -105,3 +105,11 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    // The ears of the scene; nothing is heard.
+    public class AudioListener : Behaviour
+    {
+    }
+}

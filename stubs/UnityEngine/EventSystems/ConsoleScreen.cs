@@ -131,11 +131,7 @@ namespace UnityEngine.EventSystems
         {
             var sb = new StringBuilder();
             foreach (var g in ActiveUI())
-            {
-                var d = Describe(g);
-                if (d.Length > 0)
-                    sb.Append(PathOf(g.transform)).Append(d).Append('\n');
-            }
+                sb.Append(PathOf(g.transform)).Append(Describe(g)).Append('\n');
             return sb.ToString();
         }
 

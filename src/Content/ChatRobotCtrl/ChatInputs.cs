@@ -79,7 +79,8 @@ namespace Content.ChatRobotCtrl
     }
 
     /// <summary>
-    /// What another robot says, as its pieces are posted; fromId is that robot's id.
+    /// What another robot says, as its pieces are posted; fromId is that robot's id. The desktop
+    /// robot's own words are not heard.
     /// </summary>
     public class TargetChatInput : IInputImp
     {
@@ -94,7 +95,10 @@ namespace Content.ChatRobotCtrl
         private object OnPost(object obj)
         {
             var video = (Content.Scritps.Commond.ChatVideo)obj;
-            _onFinal(new ChatInputInfo { content = video.content, fromId = video.fromChatId });
+            if (video.fromChatId != Content.Scritps.EnvInstanceCtrl.Instance._chatRobotDriverIns.id)
+            {
+                _onFinal(new ChatInputInfo { content = video.content, fromId = video.fromChatId });
+            }
             return null;
         }
 

@@ -83,7 +83,7 @@ namespace TMPro
 
         public TMP_Text captionText
         {
-            get { return m_CaptionText; }
+            get { return m_CaptionText = UIFill.Own(this, m_CaptionText, "Text"); }
             set
             {
                 m_CaptionText = value;

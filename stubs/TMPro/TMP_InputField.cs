@@ -35,7 +35,7 @@ namespace TMPro
 
         public TMP_Text textComponent
         {
-            get { return m_TextComponent; }
+            get { return m_TextComponent = UIFill.Own(this, m_TextComponent, "Text"); }
             set { m_TextComponent = value; }
         }
 

@@ -7,7 +7,8 @@ using UnityEngine.EventSystems;
 
 /// <summary>
 /// The start: does Unity's part. It makes the main scene's root objects, adds Main last, and runs
-/// the player loop, with standard input's lines going to the console screen until input ends.
+/// the player loop, with standard input's lines going to the console screen, one between two frames, until
+/// input ends.
 /// </summary>
 public static class Player
 {
@@ -26,7 +27,7 @@ public static class Player
         }) { IsBackground = true }.Start();
         Host.Run(() =>
         {
-            while (lines.TryTake(out var line))
+            if (lines.TryTake(out var line))
             {
                 var output = ConsoleScreen.Execute(line);
                 if (output.Length > 0)

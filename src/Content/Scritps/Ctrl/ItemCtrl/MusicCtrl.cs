@@ -69,6 +69,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             // Built-in items load no clip; choosing one just stops the audio and acts as "no
             // music".
             _audioSource.Stop();
+            _audioSource.clip = null;
             GlobalInteraction.OnMusicChange(resItem, itemType);
         }
 

@@ -243,10 +243,10 @@ public class AIDesktopGirlPage : MonoBehaviour
 
     private void EnableDragMove()
     {
-        var ctrl=HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator);
+        var ctrl=HomeInstanceCtrl.Instance.GetSceneAvatarCtrl()?.GetCtrl(ItemType.Avator);
         // Returns early when no avatar is loaded; OnAvatarChange calls this again once one
         // arrives.
-        if (ctrl.GetResObject()==null)
+        if (ctrl?.GetResObject()==null)
         {
             return;
         }

@@ -59,6 +59,7 @@ namespace Content.Scritps
             {
                 GameObject go = freeObjects[freeObjects.Count - 1];
                 freeObjects.RemoveAt(freeObjects.Count - 1);
+                go.SetActive(true);
                 return go;
             }
             if (template == null)
@@ -67,6 +68,7 @@ namespace Content.Scritps
             }
             GameObject clone = Object.Instantiate(template);
             clone.name = template.name;
+            clone.SetActive(true);
             objects.Add(clone);
             return clone;
         }

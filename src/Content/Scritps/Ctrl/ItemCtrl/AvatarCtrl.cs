@@ -376,7 +376,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 Debug.LogError("not has animator");
             }
 
-            resObject.GetComponentInChildren<RigPart>(true).EnableCollider(false);
+            resObject.GetComponentInChildren<RigPart>().EnableCollider(false);
             //赋值皮肤
             await BindCustomSkinPart();
 

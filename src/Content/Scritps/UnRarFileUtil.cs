@@ -41,7 +41,7 @@ namespace Content.Scritps
             return files;
         }
 
-        private static bool IsInsideDirectory(string baseDir, string entryKey)
+        internal static bool IsInsideDirectory(string baseDir, string entryKey)
         {
             if (entryKey == null)
                 return false;

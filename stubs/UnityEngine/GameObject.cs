@@ -118,14 +118,7 @@ namespace UnityEngine
                         AddComponent(rt);
                 }
             }
-            if (type == typeof(Transform))
-                return transform;
-            if (type == typeof(RectTransform))
-                return transform is RectTransform rtOld ? rtOld : transform.SwapToRect();
-            var c = (Component)Activator.CreateInstance(type, true);
-            c.gameObject = this;
-            components.Add(c);
-            Lifecycle.Register(c);
+            var c = AddComponentSilently(type);
             Lifecycle.Refresh(c);
             return c;
         }

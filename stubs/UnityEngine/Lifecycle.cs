@@ -77,7 +77,7 @@ namespace UnityEngine
 
         internal static void Refresh(Component c)
         {
-            if (c.destroyed || !(c is MonoBehaviour) && !(c is Behaviour))
+            if (c.destroyed || !(c is Behaviour))
                 return;
             var active = c.gameObject.activeInHierarchy;
             if (active && !c.awoken)

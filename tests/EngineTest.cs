@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Content.Scritps;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,18 @@ namespace Tests
                 Directory.Delete(dataDir, true);
             Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, dataDir);
             Host.Reset();
+        }
+
+        // As the Player starts: the main scene, Main, and a frame for the desktop page. The avatars, pooled
+        // models and head images that an earlier start left in the static controllers go first.
+        protected static void StartProgram()
+        {
+            TeamInstanceCtrl.Instance.DeleteTeamAvatars();
+            HomeInstanceCtrl.Instance.DestroyHomeAvatar();
+            GlobalResManager.Instance.ReleaseCacheData();
+            GlobalResManager.Instance.cacheTextures.Clear();
+            Player.CreateMainScene();
+            Host.RunFrames(2);
         }
 
         public virtual void Dispose()

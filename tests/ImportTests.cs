@@ -38,18 +38,6 @@ namespace Tests
             Environment.SetEnvironmentVariable(PortVariable, null);
         }
 
-        // As the Player starts: the main scene, Main, and a frame for the desktop page. The avatars, pooled
-        // models and head images that an earlier start left in the static controllers go first.
-        private static void StartProgram()
-        {
-            TeamInstanceCtrl.Instance.DeleteTeamAvatars();
-            HomeInstanceCtrl.Instance.DestroyHomeAvatar();
-            GlobalResManager.Instance.ReleaseCacheData();
-            GlobalResManager.Instance.cacheTextures.Clear();
-            Player.CreateMainScene();
-            Host.RunFrames(2);
-        }
-
         private static string Run(string line)
         {
             return ConsoleScreen.Execute(line);

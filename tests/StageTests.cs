@@ -16,9 +16,6 @@ namespace Tests
         public StageTests()
         {
             Directory.CreateDirectory(dataDir);
-            // The avatar controllers are static and outlive the cleared scene.
-            HomeInstanceCtrl.Instance.DestroyHomeAvatar();
-            TeamInstanceCtrl.Instance.DeleteTeamAvatars();
         }
 
         public override void Dispose()
@@ -28,16 +25,15 @@ namespace Tests
         }
 
         // The program as the Player starts it, with the desktop page left as its menu would leave it.
-        private static void StartProgram()
+        private static void StartStage()
         {
-            Player.CreateMainScene();
-            Host.RunFrames(2);
+            StartProgram();
             UIPageCtrl.Instance.HidePage("AIDesktopGirlPage");
         }
 
         private static void OpenStage()
         {
-            StartProgram();
+            StartStage();
             UIPageCtrl.Instance.OpenMainPage();
             Host.Frame();
         }
@@ -184,7 +180,7 @@ namespace Tests
         [Fact]
         public void AvatarSlotsAddedAndRemovedOnTheAvatarPageAreSavedAndStandOnTheStage()
         {
-            StartProgram();
+            StartStage();
             UIPageCtrl.Instance.ShowAvatarPage();
             Host.Frame();
             // The last cell adds a copy of the selected slot; the stage has four places.
@@ -236,7 +232,7 @@ namespace Tests
         public void FaceTracingDrivesTheMouthWinkAndHeadOfTheAvatarFromLandmarkFrames()
         {
             Environment.SetEnvironmentVariable("FACE_LANDMARKS_FILE", LandmarkFrames());
-            StartProgram();
+            StartStage();
             UIPageCtrl.Instance.ShowAvatarPage();
             Host.Frame();
             var mesh = new Mesh { vertices = new Vector3[3] };
@@ -263,7 +259,7 @@ namespace Tests
         [Fact]
         public void GameModeWalksTheAvatarTheWayTheCameraLooksWhileWIsHeld()
         {
-            StartProgram();
+            StartStage();
             UIPageCtrl.Instance.ShowAvatarPage();
             Host.Frame();
             ConsoleScreen.Execute("click AvatarUIPage/gamePlayBtn");
@@ -300,8 +296,7 @@ namespace Tests
         public void RightDragOrbitsTheCameraAroundThePivotThatResetRotationPosSet()
         {
             // The desktop page, shown at the start, keeps the camera still.
-            Player.CreateMainScene();
-            Host.RunFrames(2);
+            StartProgram();
             var camera = Camera.main.transform;
             var before = camera.position;
             Drag(KeyCode.Mouse1, 10);

@@ -58,19 +58,6 @@ namespace UnityEngine
             get { return 0; }
         }
 
-        public static bool anyKey
-        {
-            get
-            {
-                foreach (var k in s_presses.Keys)
-                {
-                    if (GetKey(k))
-                        return true;
-                }
-                return false;
-            }
-        }
-
         public static Touch GetTouch(int index)
         {
             throw new ArgumentException("Index out of bounds.");

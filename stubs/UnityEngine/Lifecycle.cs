@@ -26,9 +26,7 @@ namespace UnityEngine
                 for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition)
-                        .OrderBy(x => x.GetParameters().Length)
-                        .FirstOrDefault();
+                        .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 0 && !x.IsGenericMethodDefinition);
                     if (m != null)
                         break;
                 }
@@ -43,15 +41,14 @@ namespace UnityEngine
         }
 
         // Calls a message on a script as Unity does; an exception is logged and the frame goes on.
-        internal static object Send(Component c, string name, object arg = null)
+        internal static object Send(Component c, string name)
         {
             var m = Find(c.GetType(), name);
             if (m == null)
                 return null;
             try
             {
-                var ps = m.GetParameters();
-                return m.Invoke(c, ps.Length == 0 ? null : new[] { arg });
+                return m.Invoke(c, null);
             }
             catch (TargetInvocationException e)
             {

@@ -84,11 +84,6 @@ namespace UnityEngine
     {
         private static readonly ConcurrentQueue<(string, string, LogType)> s_pending = new ConcurrentQueue<(string, string, LogType)>();
 
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
         public static void Log(object message)
         {
             Write(LogType.Log, message);
@@ -216,30 +211,10 @@ namespace UnityEngine
             get { return AppContext.BaseDirectory.Replace('\\', '/').TrimEnd('/'); }
         }
 
-        public static string streamingAssetsPath
-        {
-            get { return dataPath + "/StreamingAssets"; }
-        }
-
-        public static string temporaryCachePath
-        {
-            get
-            {
-                var path = Path.Combine(Path.GetTempPath(), productName).Replace('\\', '/');
-                Directory.CreateDirectory(path);
-                return path;
-            }
-        }
-
         public static void Quit()
         {
             quitting?.Invoke();
             Host.Quit();
-        }
-
-        public static void OpenURL(string url)
-        {
-            Debug.Log("OpenURL: " + url);
         }
 
         internal static void RaiseThreaded(string condition, string trace, LogType type)
@@ -253,18 +228,6 @@ namespace UnityEngine
         }
 
         // Lets the host report low memory, as the operating system would.
-        public static void RaiseLowMemory()
-        {
-            lowMemory?.Invoke();
-        }
-
-        internal static void ClearEvents()
-        {
-            logMessageReceived = null;
-            logMessageReceivedThreaded = null;
-            lowMemory = null;
-            quitting = null;
-        }
     }
 
     // Kept in PlayerPrefs.json under persistentDataPath, written at each change.

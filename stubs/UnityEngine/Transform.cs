@@ -19,24 +19,22 @@ namespace UnityEngine
         private Quaternion _localRotation = Quaternion.identity;
         private Vector3 _localScale = Vector3.one;
 
-        public bool hasChanged { get; set; }
-
         public Vector3 localPosition
         {
             get { return _localPosition; }
-            set { _localPosition = value; hasChanged = true; }
+            set { _localPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return _localRotation; }
-            set { _localRotation = value; hasChanged = true; }
+            set { _localRotation = value; }
         }
 
         public Vector3 localScale
         {
             get { return _localScale; }
-            set { _localScale = value; hasChanged = true; }
+            set { _localScale = value; }
         }
 
         public Vector3 localEulerAngles
@@ -187,12 +185,6 @@ namespace UnityEngine
             this.position = position;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-
         public void Translate(Vector3 translation)
         {
             Translate(translation, Space.Self);
@@ -322,11 +314,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n)
-        {
-            return Find(n);
-        }
-
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t._parent)
@@ -337,17 +324,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (var c in children.ToArray())
-                c.SetParent(null, true);
-        }
-
-        public int GetSiblingIndex()
-        {
-            return _parent == null ? SceneRoots.roots.IndexOf(gameObject) : _parent.children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             var list = _parent == null ? null : _parent.children;
@@ -355,16 +331,6 @@ namespace UnityEngine
                 return;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
         }
 
         // Turns this plain Transform into a RectTransform, as Unity does when a UI component is added.
@@ -389,20 +355,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
@@ -412,12 +364,6 @@ namespace UnityEngine
         {
             get { return localPosition; }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
         }
 
         private Vector2 ParentSize
@@ -458,36 +404,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var ps = ParentSize;
-            var s = sizeDelta;
-            if (axis == Axis.Horizontal)
-                s.x = size - (anchorMax.x - anchorMin.x) * ps.x;
-            else
-                s.y = size - (anchorMax.y - anchorMin.y) * ps.y;
-            sizeDelta = s;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            var horizontal = edge == Edge.Left || edge == Edge.Right;
-            var end = edge == Edge.Right || edge == Edge.Top ? 1f : 0f;
-            var i = horizontal ? 0 : 1;
-            var a = anchorMin;
-            a[i] = end;
-            anchorMin = a;
-            a = anchorMax;
-            a[i] = end;
-            anchorMax = a;
-            var s = sizeDelta;
-            s[i] = size;
-            sizeDelta = s;
-            var p = anchoredPosition;
-            p[i] = end == 0f ? inset + size * pivot[i] : -inset - size * (1f - pivot[i]);
-            anchoredPosition = p;
-        }
-
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
             var r = rect;
@@ -495,10 +411,6 @@ namespace UnityEngine
             fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
             fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
             fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
     }
 }

@@ -76,8 +76,8 @@ namespace UnityEngine.EventSystems
         // The active object whose path is PATH, or ends with /PATH.
         private static GameObject Find(string path)
         {
-            return ActiveUI().FirstOrDefault(g => PathOf(g.transform) == path)
-                ?? ActiveUI().FirstOrDefault(g => PathOf(g.transform).EndsWith("/" + path));
+            var paths = ActiveUI().Select(g => (g, p: PathOf(g.transform))).ToList();
+            return paths.FirstOrDefault(x => x.p == path).g ?? paths.FirstOrDefault(x => x.p.EndsWith("/" + path)).g;
         }
 
         private static string Describe(GameObject g)

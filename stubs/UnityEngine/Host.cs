@@ -14,6 +14,8 @@ namespace UnityEngine
         private static readonly MainThreadContext s_context = new MainThreadContext();
         private static Thread s_mainThread;
         private static float s_fixedAccumulator;
+        private static readonly Stopwatch s_watch = Stopwatch.StartNew();
+        private static double s_last;
 
         public static bool quitRequested { get; internal set; }
 
@@ -105,19 +107,35 @@ namespace UnityEngine
         // ends when it returns false or the application quits.
         public static void Run(Func<bool> between)
         {
-            var watch = Stopwatch.StartNew();
-            var last = watch.Elapsed.TotalSeconds;
+            s_last = s_watch.Elapsed.TotalSeconds;
             while (!quitRequested)
             {
-                var now = watch.Elapsed.TotalSeconds;
-                Frame((float)Math.Min(Math.Max(now - last, 0.001), 0.1));
-                last = now;
+                PacedFrame(0.1f);
                 if (!between())
                     break;
-                var sleep = 1000.0 / 60 - (watch.Elapsed.TotalSeconds - now) * 1000;
-                if (sleep > 0)
-                    Thread.Sleep((int)sleep);
             }
+        }
+
+        // Runs frames of the real-time loop until the given engine time, and as much real time, has passed; `each` runs after each frame.
+        public static void RunPaced(float seconds, Action each = null)
+        {
+            var end = Time.time + seconds;
+            while (Time.time < end - 1e-5f && !quitRequested)
+            {
+                PacedFrame(Math.Min(end - Time.time, 0.1f));
+                each?.Invoke();
+            }
+        }
+
+        // Sleeps out the rest of a 60th of a second since the last frame, then runs a frame as long as the real time passed, up to `most`.
+        private static void PacedFrame(float most)
+        {
+            var sleep = s_last + 1.0 / 60 - s_watch.Elapsed.TotalSeconds;
+            if (sleep > 0)
+                Thread.Sleep((int)(sleep * 1000));
+            var now = s_watch.Elapsed.TotalSeconds;
+            Frame((float)Math.Min(Math.Max(now - s_last, 0.001), most));
+            s_last = now;
         }
 
         // Ends the application as Unity does: OnApplicationQuit on every script, then PlayerPrefs saved.

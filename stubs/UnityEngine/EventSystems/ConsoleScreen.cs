@@ -50,11 +50,13 @@ namespace UnityEngine.EventSystems
                     return "";
                 case "mouse":
                     return Mouse(arg, rest);
+                case "drag":
+                    return Drag(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
                 case "wait":
                     Host.RunUntil(() => false, Number(arg));
                     return "";
                 default:
-                    return "unknown command: " + parts[0] + " (tree, click, type, set, key, mouse, wait)";
+                    return "unknown command: " + parts[0] + " (tree, click, drag, type, set, key, mouse, wait)";
             }
         }
 
@@ -160,6 +162,60 @@ namespace UnityEngine.EventSystems
             ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(pressed, data, (h, e) => h.OnPointerUp((PointerEventData)e));
             var clicked = ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(g, data, (h, e) => h.OnPointerClick((PointerEventData)e));
             return clicked == null && pressed == g && g.GetComponent<IPointerDownHandler>() == null ? "nothing to click at " + path : "";
+        }
+
+        // What the pointer is over: the topmost UI object with an event handler (the plain prefabs have no layout, so a bare
+        // graphic would cover what sits beside it in Unity), else the nearest collider through the main camera.
+        private static GameObject Hit(Vector2 p, out Camera camera)
+        {
+            camera = null;
+            var ui = ActiveUI().LastOrDefault(g => g.GetComponent<IEventSystemHandler>() != null && !(g.GetComponent<Graphic>() is Graphic gr && !gr.raycastTarget)
+                && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)g.transform, p));
+            if (ui != null)
+                return ui;
+            camera = Camera.main;
+            return camera != null && Physics.Raycast(camera.ScreenPointToRay(p), out var hit) ? hit.collider.gameObject : null;
+        }
+
+        // Down at X1 Y1, begin drag, a drag each frame on the way to X2 Y2, end drag and up, as the input module sends them.
+        private static string Drag(string[] a)
+        {
+            if (a.Length < 5)
+                return "usage: drag X1 Y1 X2 Y2 [SECONDS]";
+            var from = new Vector2(Number(a[1]), Number(a[2]));
+            var to = new Vector2(Number(a[3]), Number(a[4]));
+            var seconds = a.Length > 5 ? Number(a[5]) : 0.2f;
+            var g = Hit(from, out var camera);
+            if (g == null)
+                return "nothing under the pointer at " + a[1] + " " + a[2];
+            var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from, pressEventCamera = camera, enterEventCamera = camera };
+            Input.mousePosition = from;
+            Input.PressKey(KeyCode.Mouse0, seconds);
+            var pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(g, data, (h, e) => h.OnPointerDown((PointerEventData)e)) ?? g;
+            data.pointerPress = pressed;
+            var dragged = data.pointerDrag = ExecuteEvents.ExecuteHierarchy<IDragHandler>(g, data, (h, e) => { });
+            if (dragged != null)
+            {
+                data.dragging = true;
+                ExecuteEvents.Execute<IBeginDragHandler>(dragged, data, (h, e) => h.OnBeginDrag((PointerEventData)e));
+            }
+            var start = Time.time;
+            Host.RunPaced(seconds, () =>
+            {
+                var p = Vector2.Lerp(from, to, (Time.time - start) / seconds);
+                data.delta = p - data.position;
+                data.position = p;
+                Input.mousePosition = p;
+                if (dragged != null)
+                    ExecuteEvents.Execute<IDragHandler>(dragged, data, (h, e) => h.OnDrag((PointerEventData)e));
+            });
+            if (dragged != null)
+            {
+                ExecuteEvents.Execute<IEndDragHandler>(dragged, data, (h, e) => h.OnEndDrag((PointerEventData)e));
+                data.dragging = false;
+            }
+            ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(pressed, data, (h, e) => h.OnPointerUp((PointerEventData)e));
+            return dragged == null ? "nothing to drag at " + PathOf(g.transform) : "";
         }
 
         private static string Type(string path, string text)

@@ -53,7 +53,7 @@ namespace UnityEngine.EventSystems
                 case "drag":
                     return Drag(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
                 case "wait":
-                    Host.RunUntil(() => false, Number(arg));
+                    Host.RunPaced(Number(arg));
                     return "";
                 default:
                     return "unknown command: " + parts[0] + " (tree, click, drag, type, set, key, mouse, wait)";

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine.UI;
 
@@ -50,13 +51,15 @@ namespace UnityEngine.EventSystems
                     return "";
                 case "mouse":
                     return Mouse(arg, rest);
+                case "scene":
+                    return Scene(arg, rest.Length > 0 ? int.Parse(rest, CultureInfo.InvariantCulture) : 2);
                 case "drag":
                     return Drag(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
                 case "wait":
                     Host.RunPaced(Number(arg));
                     return "";
                 default:
-                    return "unknown command: " + parts[0] + " (tree, click, drag, type, set, key, mouse, wait)";
+                    return "unknown command: " + parts[0] + " (tree, scene, click, drag, type, set, key, mouse, wait)";
             }
         }
 
@@ -65,9 +68,12 @@ namespace UnityEngine.EventSystems
             return float.Parse(s, CultureInfo.InvariantCulture);
         }
 
+        // The second and later siblings of one name get #N.
         private static string PathOf(Transform t)
         {
-            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+            var n = t.parent == null ? 1 : t.parent.children.TakeWhile(c => c != t).Count(c => c.name == t.name) + 1;
+            var name = n > 1 ? t.name + "#" + n : t.name;
+            return t.parent == null ? name : PathOf(t.parent) + "/" + name;
         }
 
         private static IEnumerable<GameObject> ActiveUI()
@@ -75,10 +81,11 @@ namespace UnityEngine.EventSystems
             return SceneRoots.AllGameObjects().Where(g => g.activeInHierarchy && g.transform is RectTransform);
         }
 
-        // The active object whose path is PATH, or ends with /PATH.
-        private static GameObject Find(string path)
+        // The active object whose path is PATH, or ends with /PATH; NAME#1 is NAME.
+        private static GameObject Find(string path, IEnumerable<GameObject> objects = null)
         {
-            var paths = ActiveUI().Select(g => (g, p: PathOf(g.transform))).ToList();
+            path = Regex.Replace(path, "#1(?=/|$)", "");
+            var paths = (objects ?? ActiveUI()).Select(g => (g, p: PathOf(g.transform))).ToList();
             return paths.FirstOrDefault(x => x.p == path).g ?? paths.FirstOrDefault(x => x.p.EndsWith("/" + path)).g;
         }
 
@@ -135,6 +142,36 @@ namespace UnityEngine.EventSystems
             foreach (var g in ActiveUI())
                 sb.Append(PathOf(g.transform)).Append(Describe(g)).Append('\n');
             return sb.ToString();
+        }
+
+        // The scene objects under PATH to DEPTH levels: active, world position and rotation, a skinned mesh's blend shapes.
+        private static string Scene(string path, int depth)
+        {
+            var g = Find(path, SceneRoots.AllGameObjects());
+            if (g == null)
+                return "no object " + path;
+            var sb = new StringBuilder();
+            SceneLines(g.transform, depth, sb);
+            return sb.ToString();
+        }
+
+        private static void SceneLines(Transform t, int depth, StringBuilder sb)
+        {
+            sb.Append(PathOf(t)).Append(t.gameObject.activeSelf ? " active" : " inactive")
+                .Append(" position ").Append(t.position).Append(" rotation ").Append(t.eulerAngles);
+            foreach (var r in t.GetComponents<SkinnedMeshRenderer>())
+            {
+                sb.Append(r.enabled ? " [skinned mesh on" : " [skinned mesh off");
+                for (var i = 0; r.sharedMesh != null && i < r.sharedMesh.blendShapeCount; i++)
+                {
+                    if (r.GetBlendShapeWeight(i) != 0f)
+                        sb.Append(' ').Append(r.sharedMesh.GetBlendShapeName(i)).Append('=').Append(r.GetBlendShapeWeight(i).ToString(CultureInfo.InvariantCulture));
+                }
+                sb.Append(']');
+            }
+            sb.Append('\n');
+            for (var i = 0; depth > 0 && i < t.childCount; i++)
+                SceneLines(t.GetChild(i), depth - 1, sb);
         }
 
         private static PointerEventData Pointer(GameObject g, int button)

@@ -135,7 +135,7 @@ namespace Tests
             // Avatar files first; other importable files are listed without an add button.
             var tree = Run("tree");
             Assert.Contains("zipModelFileItem(Clone)/fileName \"Body.pmx(", tree);
-            Assert.Contains("zipModelFileItem(Clone)/fileName \"dance.vmd(", tree);
+            Assert.Contains("zipModelFileItem(Clone)#2/fileName \"dance.vmd(", tree);
             Assert.True(tree.IndexOf("Body.pmx(", StringComparison.Ordinal) < tree.IndexOf("dance.vmd(", StringComparison.Ordinal));
             Assert.Single(tree.Split('\n'), line => line.EndsWith("zipModelFileItem(Clone)/addBtn [clickable]"));
             Assert.Contains("PMXLicensePage/text \"Credit the author.\"", tree);
@@ -273,7 +273,7 @@ namespace Tests
             data.GetCurApp().musicResItem = data.GetResItems(ItemType.Music)[0];
             var first = File.ReadAllText(data.GetAppProjects()[0]);
             SaveStageAs("First");
-            Assert.Contains("TipsPage/desc \"repeated stage name,saved failed!\"", Run("tree"));
+            Assert.Contains("TipsPage#2/desc \"repeated stage name,saved failed!\"", Run("tree"));
             Assert.Equal(first, File.ReadAllText(data.GetAppProjects()[0]));
 
             SaveStageAs("Second");

@@ -21,8 +21,20 @@ namespace UnityEngine.EventSystems
             s_questions.Enqueue((title, answer));
         }
 
-        // Runs one line and gives what it prints.
+        // Runs one line and gives what it prints; a command that fails gives why.
         public static string Execute(string line)
+        {
+            try
+            {
+                return Run(line);
+            }
+            catch (Exception e)
+            {
+                return line.Trim() + ": " + e.Message;
+            }
+        }
+
+        private static string Run(string line)
         {
             if (s_questions.Count > 0)
             {
@@ -39,7 +51,7 @@ namespace UnityEngine.EventSystems
                 case "tree":
                     return Tree();
                 case "click":
-                    return Click(arg);
+                    return Click(arg, rest);
                 case "type":
                     return Type(arg, rest);
                 case "set":
@@ -81,11 +93,11 @@ namespace UnityEngine.EventSystems
             return SceneRoots.AllGameObjects().Where(g => g.activeInHierarchy && g.transform is RectTransform);
         }
 
-        // The active object whose path is PATH, or ends with /PATH; NAME#1 is NAME.
+        // The active object whose path is PATH, or ends with /PATH; NAME#N is the N-th sibling of that name, NAME any of them.
         private static GameObject Find(string path, IEnumerable<GameObject> objects = null)
         {
             path = Regex.Replace(path, "#1(?=/|$)", "");
-            var paths = (objects ?? ActiveUI()).Select(g => (g, p: PathOf(g.transform))).ToList();
+            var paths = (objects ?? ActiveUI()).SelectMany(g => new[] { (g, p: PathOf(g.transform)), (g, p: Regex.Replace(PathOf(g.transform), "#[0-9]+(?=/|$)", "")) }).ToList();
             return paths.FirstOrDefault(x => x.p == path).g ?? paths.FirstOrDefault(x => x.p.EndsWith("/" + path)).g;
         }
 
@@ -188,13 +200,15 @@ namespace UnityEngine.EventSystems
             };
         }
 
-        private static string Click(string path)
+        private static string Click(string path, string seconds)
         {
             var g = Find(path);
             if (g == null)
                 return "no active object " + path;
             var data = Pointer(g, 0);
             var pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(g, data, (h, e) => h.OnPointerDown((PointerEventData)e)) ?? g;
+            if (seconds.Length > 0)
+                Host.RunPaced(Number(seconds));
             data.pointerPress = pressed;
             ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(pressed, data, (h, e) => h.OnPointerUp((PointerEventData)e));
             var clicked = ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(g, data, (h, e) => h.OnPointerClick((PointerEventData)e));

@@ -146,6 +146,13 @@ namespace UnityEngine
                 if (!c.destroyed)
                     Lifecycle.Send(c, "OnApplicationQuit");
             }
+            foreach (var go in SceneRoots.AllGameObjects())
+            {
+                foreach (var c in go.components.ToArray())
+                    Lifecycle.Disable(c, true);
+            }
+            foreach (var root in SceneRoots.roots.ToArray())
+                root.DestroyNow();
             PlayerPrefs.Save();
             quitRequested = true;
         }

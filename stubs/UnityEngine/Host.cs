@@ -138,7 +138,8 @@ namespace UnityEngine
             s_last = now;
         }
 
-        // Ends the application as Unity does: OnApplicationQuit on every script, then PlayerPrefs saved.
+        // Ends the application as Unity does: OnApplicationQuit on every script, then the scene unloaded (OnDisable on
+        // every object while the whole scene stands, then OnDestroy), then PlayerPrefs saved.
         public static void Quit()
         {
             foreach (var c in Lifecycle.all.ToArray())
@@ -173,6 +174,7 @@ namespace UnityEngine
             quitRequested = false;
             Time.Reset();
             Input.Reset();
+            Microphone.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
         }

@@ -11,13 +11,21 @@ namespace Keiwando.NFSO
     {
         public static readonly NativeFileSO shared = new NativeFileSO();
 
-        // The dialog prints its title; the next console line is the path, or empty to cancel.
+        // The dialog prints its title; the next console line is the path, or empty to cancel. A path whose extension is not
+        // among the types is refused and the next line asked for, unless the types include all files.
         public void OpenFile(SupportedFileType[] supportedTypes, Action<bool, OpenedFile> onCompletion)
         {
             var types = supportedTypes == null ? "" : string.Join(", ", supportedTypes.Select(t => t.ToString()));
             ConsoleScreen.Ask("Open file [" + types + "]: type its path, or an empty line to cancel", answer =>
             {
                 var path = Dialogs.FullPath(answer, null);
+                if (path != null && supportedTypes != null && !supportedTypes.Any(t => t.Extension == "*"
+                    || string.Equals("." + t.Extension, Path.GetExtension(path), StringComparison.OrdinalIgnoreCase)))
+                {
+                    Console.Out.WriteLine(path + " is not among the dialog's file types");
+                    OpenFile(supportedTypes, onCompletion);
+                    return;
+                }
                 if (path == null || !File.Exists(path))
                 {
                     if (path != null)

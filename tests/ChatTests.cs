@@ -1,12 +1,31 @@
 using System.IO;
+using System.Linq;
+using Content.ChatGPT;
 using Content.Scritps;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
 {
-    public class ChatTests : EngineTest
+    public class ChatTests : EngineTest, IClassFixture<ChatServerFixture>
     {
+        [Fact]
+        public void AChatIsInTheChatFileAfterQuit()
+        {
+            StartProgram();
+            ChatGPTConfig.SetCustomAPI("sk-local");
+            foreach (var line in new[] { "mouse right 960 540", "wait 0.1", "click OpenChatContent", "wait 0.1", "click extendChat", "wait 0.5", "type chatContentCtrl/input 你好" })
+                Assert.Equal("", ConsoleScreen.Execute(line));
+            var conversation = EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation;
+            Assert.True(Host.RunUntil(() => conversation.GetChatMessage().Count == 3));
+
+            Host.Quit();
+            var saved = File.ReadAllText(Directory.GetFiles(dataDir + "/chat_records").Single());
+            Assert.Contains("\"你好\"", saved);
+            Assert.Contains("你说：你好", saved);
+        }
+
         [Fact]
         public void ChatInsCtrlCreatesRenamesAndSelectsChatFiles()
         {

@@ -120,6 +120,7 @@ namespace UnityEngine
         public static void RunPaced(float seconds, Action each = null)
         {
             var end = Time.time + seconds;
+            s_last = Math.Max(s_last, s_watch.Elapsed.TotalSeconds - 1.0 / 60);
             while (Time.time < end - 1e-5f && !quitRequested)
             {
                 PacedFrame(Math.Min(end - Time.time, 0.1f));

@@ -26,6 +26,7 @@ public class ChatFileItem : MonoBehaviour
         UIScroolRectItemIns.Get(gameObject).onClick = OnClickCall;
         UGUIEventListener.Get(editorBtn).onClick = OneditorBtn;
         UGUIEventListener.Get(saveBtn).onClick = OnsaveBtn;
+        UGUIEventListener.Get(calcleEditorBtn).onClick = OncalcleEditorBtn;
 
         InputField.onSubmit.AddListener(OnonSubmit);
     }

@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using Content.ChatGPT;
 using Content.ChatRobotCtrl;
+using Content.MicroPhone;
 using Content.Scritps;
 using Content.Scritps.Commond;
+using Content.VITS.MoeGoe.Scritps;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -120,21 +122,46 @@ namespace Tests
         }
 
         [Fact]
-        public void AnOpenCommandIsAskedOnceThenRememberedAndRun()
+        public void AnOpenCommandIsAskedOnceAndRunThenRememberedAndRun()
         {
             var opened = Path.Combine(program.dataDir, "opened");
             SystemCMD.Ins.apps["浏览器"] = "touch '" + opened + "'";
             var before = _server.Count;
 
             ConsoleScreen.Execute("type chatContentCtrl/input 打开浏览器");
-            Assert.True(Host.RunUntil(() => DictDataManager.Instance.GetSys().cacheCmds.ContainsKey("打开浏览器")));
+            Assert.True(Host.RunUntil(() => File.Exists(opened) && DictDataManager.Instance.GetSys().cacheCmds.ContainsKey("打开浏览器")));
             Assert.Equal("浏览器", DictDataManager.Instance.GetSys().cacheCmds["打开浏览器"]);
             Assert.True(Host.RunUntil(() => Driver.CanSwitchMode()));
             Assert.Equal(before + 1, _server.Count);
+            File.Delete(opened);
 
             ConsoleScreen.Execute("type chatContentCtrl/input 打开浏览器");
             Assert.True(Host.RunUntil(() => File.Exists(opened)));
             Assert.Equal(before + 1, _server.Count);
+        }
+
+        [Fact]
+        public void LiveModeAnswersWhatItHearsAndGoesOnListening()
+        {
+            MicroSpeachConfig.UpdateToken("user-key", "eastasia");
+            VITSResponse spoken = null;
+            MicroTextToSpeakIns.Ins.RecognizeText("今天天气很好", 1, 0, r => spoken = r);
+            Assert.True(Host.RunUntil(() => spoken != null) && spoken.success);
+            Environment.SetEnvironmentVariable(Microphone.InputWavVariable, spoken.filePath);
+            var replies = Listen(GlobalInteractionMessageId.EndReceiveTextFromChatGPT);
+
+            ConsoleScreen.Execute("mouse right 960 540");
+            Host.RunFrames(3);
+            ConsoleScreen.Execute("click Chat_Live_Switch");
+            Assert.True(Host.RunUntil(() => replies.Count == 1));
+            Environment.SetEnvironmentVariable(Microphone.InputWavVariable, null);
+            MicroSpeachConfig.ClearToken();
+
+            Assert.Equal("你说：今天天气很好", ((ReceiveTextFromChatGPT)replies[0]).content.Substring(0, 9));
+            Assert.True(Microphone.IsRecording(null));
+            ConsoleScreen.Execute("mouse right 960 540");
+            Host.RunFrames(3);
+            ConsoleScreen.Execute("click Chat_Live_Switch");
         }
 
         [Fact]

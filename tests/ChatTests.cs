@@ -22,11 +22,14 @@ namespace Tests
             chats.SaveCurChatPath("first chat, renamed");
 
             chats.NewChatFile();
+            var second = chats.GetCurrentChatFile();
+            chats.MoveChatFileName("renamed", "other");
+            Assert.Equal(second, chats.GetCurrentChatFile());
             Assert.Equal("", File.ReadAllText(Application.persistentDataPath + "/chat_records/" + chats.GetCurrentChatFile() + ".json"));
             Assert.Equal(2, ChatLocalDataCtrl.GetVChatFile().Count);
 
-            Assert.Equal("first chat, renamed", chats.ChangeChatFile("renamed"));
-            Assert.Equal("renamed", chats.GetCurrentChatFile());
+            Assert.Equal("first chat, renamed", chats.ChangeChatFile("other"));
+            Assert.Equal("other", chats.GetCurrentChatFile());
         }
     }
 }

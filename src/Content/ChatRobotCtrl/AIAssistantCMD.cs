@@ -17,7 +17,7 @@ namespace Content.ChatRobotCtrl
         public static AIAssistantCMD Ins { get; } = new AIAssistantCMD();
 
         /// <summary>
-        /// Calls back with true and the program's name when the model's answer is one of them.
+        /// Runs the program and calls back with true and its name when the model's answer is one of them.
         /// </summary>
         public async void ParseCMD(string phrase, Action<bool, string> onResult)
         {
@@ -36,7 +36,12 @@ namespace Content.ChatRobotCtrl
                 onResult(false, e.Message);
                 return;
             }
-            onResult(names.Contains(answer), answer);
+            var found = names.Contains(answer);
+            if (found)
+            {
+                ExeChatGPTCMD(answer);
+            }
+            onResult(found, answer);
         }
 
         public void ExeChatGPTCMD(string cmd)

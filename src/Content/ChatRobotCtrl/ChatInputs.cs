@@ -130,7 +130,7 @@ namespace Content.ChatRobotCtrl
         private int _phraseStart = -1;
         private float _quiet;
 
-        public void Start(Action<ChatInputInfo> onFinal, Action<ChatInputInfo> onPartial)
+        public virtual void Start(Action<ChatInputInfo> onFinal, Action<ChatInputInfo> onPartial)
         {
             _onFinal = onFinal;
             GlobalInteraction.Register(GlobalInteractionMessageId.ChangeMicroPhone, OnChangeMicroPhone);
@@ -233,9 +233,22 @@ namespace Content.ChatRobotCtrl
     }
 
     /// <summary>
-    /// Live mode: the microphone is heard the same way, and the listener state decides what to do.
+    /// Live mode: the microphone is heard the same way; each phrase heard is answered, and the input
+    /// goes on listening.
     /// </summary>
     public class ListenerAudioInput : AutoAudioInput
     {
+        public override void Start(Action<ChatInputInfo> onFinal, Action<ChatInputInfo> onPartial)
+        {
+            base.Start(Answer, onPartial);
+        }
+
+        private static void Answer(ChatInputInfo input)
+        {
+            var driver = Content.Scritps.EnvInstanceCtrl.Instance._chatRobotDriverIns;
+            GlobalInteraction.Invoke(GlobalInteractionMessageId.InputBigText, input.content);
+            GlobalInteraction.Invoke(GlobalInteractionMessageId.SendTextToChatGPT, input.content);
+            driver._chatGptConversation.SendToChatGPT(input.content, driver.ShowReply, error => Debug.LogError("ChatGPT error:" + error));
+        }
     }
 }

@@ -52,6 +52,11 @@ namespace Content.ChatRobotCtrl
         public void SetInputType(ChatInputType inputType)
         {
             _ctrl.inputType = inputType;
+            // While the robot waits for input, it waits again with the new one.
+            if (_ctrl.Current != null && _ctrl.Current.stateType == ChatRobotFSMBaseCtrlType.WaitInput)
+            {
+                StartWaitInput();
+            }
         }
 
         public void SetSpeaker(in int speakerId)
@@ -111,6 +116,17 @@ namespace Content.ChatRobotCtrl
             var state = _ctrl.Current == null ? ChatRobotFSMBaseCtrlType.Close : _ctrl.Current.stateType;
             return state == ChatRobotFSMBaseCtrlType.WaitInput || state == ChatRobotFSMBaseCtrlType.WaitListener
                 || state == ChatRobotFSMBaseCtrlType.Close;
+        }
+
+        /// <summary>
+        /// A reply is shown and queued for speech in this robot's voice.
+        /// </summary>
+        public void ShowReply(string content)
+        {
+            GlobalInteraction.Invoke(GlobalInteractionMessageId.EndReceiveTextFromChatGPT, new ReceiveTextFromChatGPT { content = content });
+            GlobalInteraction.Invoke(GlobalInteractionMessageId.StartRecieveTextFromChatGPT, false);
+            TTSProcessManager.Ins.AddCommond(new TTSProcessCommond(content, id, TTSProcessCommond.SplitText2AudioContent,
+                _ctrl.speakerId, "", TokenPlayType.ChatGPT));
         }
 
         public bool HasTokenChatVideosToSpeak()

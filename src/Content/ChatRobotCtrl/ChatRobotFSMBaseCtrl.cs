@@ -94,7 +94,7 @@ namespace Content.ChatRobotCtrl
         }
 
         /// <summary>
-        /// 0 keypad, 1 manual audio, 2 auto audio, 3 chat partner, 4 listener.
+        /// 0 keypad, 1 manual audio (push-to-talk), 2 auto audio, 3 chat partner, 4 listener.
         /// </summary>
         public int GetInputType()
         {
@@ -103,6 +103,7 @@ namespace Content.ChatRobotCtrl
                 case ChatInputType.KeyPad:
                     return 0;
                 case ChatInputType.ManualAudio:
+                case ChatInputType.Audio:
                     return 1;
                 case ChatInputType.AutoAudio:
                     return 2;

@@ -1,4 +1,3 @@
-using Content.Scritps.Commond;
 using FSM;
 using UnityEngine;
 
@@ -31,10 +30,7 @@ namespace Content.ChatRobotCtrl
 
         private void OnReply(string content)
         {
-            GlobalInteraction.Invoke(GlobalInteractionMessageId.EndReceiveTextFromChatGPT, new ReceiveTextFromChatGPT { content = content });
-            GlobalInteraction.Invoke(GlobalInteractionMessageId.StartRecieveTextFromChatGPT, false);
-            TTSProcessManager.Ins.AddCommond(new TTSProcessCommond(content, _ctrl.Ins.id, TTSProcessCommond.SplitText2AudioContent,
-                _ctrl.speakerId, "", TokenPlayType.ChatGPT));
+            _ctrl.Ins.ShowReply(content);
             Goto(ChatRobotFSMBaseCtrlType.ListenToCV);
         }
 

@@ -16,6 +16,7 @@ namespace Content.MicroPhone
     public class MicroTextToSpeakIns
     {
         static MicroTextToSpeakIns _ins;
+        long _noticeToken;
 
         public static MicroTextToSpeakIns Ins
         {
@@ -75,9 +76,10 @@ namespace Content.MicroPhone
                 var cancellation = SpeechSynthesisCancellationDetails.FromResult(result);
                 response.error = cancellation?.ErrorDetails ?? result.Reason.ToString();
                 Debug.LogError("CANCELED: " + response.error);
-                // Without the user's own key the trial has ended: the chat pages show the notice.
-                if (cancellation?.ErrorCode == CancellationErrorCode.AuthenticationFailure)
+                // Without the user's own key the trial has ended: the chat pages show the notice, once a reply.
+                if (cancellation?.ErrorCode == CancellationErrorCode.AuthenticationFailure && _noticeToken != token)
                 {
+                    _noticeToken = token;
                     GlobalInteraction.Invoke(GlobalInteractionMessageId.StartRecieveTextFromChatGPT, true);
                 }
             }

@@ -85,8 +85,11 @@ namespace Content.Scritps
         public void MoveChatFileName(string source, string target)
         {
             ChatLocalDataCtrl.MoveChatFileName(source, target);
-            // The renamed file becomes current so later saves go to the new name.
-            CacheChatName(target);
+            // A renamed current file stays current, so later saves go to the new name.
+            if (source == curChatName)
+            {
+                CacheChatName(target);
+            }
         }
 
         public string GetCurrentChatFile()

@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Content.Scritps
 {
     /// <summary>
-    /// The chat record view: one ChatRecordItem per message, made from the item template under
-    /// content.
+    /// The chat record view: one ChatRecordItem per message, made from the hidden item template under
+    /// content. It shows the current conversation when it opens and when the chat file changes.
     /// </summary>
     public class ChatRecordContentCtrl : MonoBehaviour
     {
@@ -14,6 +14,28 @@ namespace Content.Scritps
         public Transform content;
 
         private readonly List<GameObject> _items = new List<GameObject>();
+
+        private void Awake()
+        {
+            item.gameObject.SetActive(false);
+        }
+
+        private void OnEnable()
+        {
+            GlobalInteraction.Register(GlobalInteractionMessageId.UpdateChatContentFile, OnUpdateChatContentFile);
+            OnUpdateChatContentFile(null);
+        }
+
+        private void OnDisable()
+        {
+            GlobalInteraction.UnRegister(GlobalInteractionMessageId.UpdateChatContentFile, OnUpdateChatContentFile);
+        }
+
+        private object OnUpdateChatContentFile(object arg)
+        {
+            LoadChatRecords(EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation.GetChatMessage());
+            return null;
+        }
 
         public void LoadChatRecords(List<Message> messages)
         {

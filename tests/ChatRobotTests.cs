@@ -5,10 +5,8 @@ using System.IO;
 using System.Linq;
 using Content.ChatGPT;
 using Content.ChatRobotCtrl;
-using Content.MicroPhone;
 using Content.Scritps;
 using Content.Scritps.Commond;
-using Content.VITS.MoeGoe.Scritps;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -138,30 +136,6 @@ namespace Tests
             ConsoleScreen.Execute("type chatContentCtrl/input 打开浏览器");
             Assert.True(Host.RunUntil(() => File.Exists(opened)));
             Assert.Equal(before + 1, _server.Count);
-        }
-
-        [Fact]
-        public void LiveModeAnswersWhatItHearsAndGoesOnListening()
-        {
-            MicroSpeachConfig.UpdateToken("user-key", "eastasia");
-            VITSResponse spoken = null;
-            MicroTextToSpeakIns.Ins.RecognizeText("今天天气很好", 1, 0, r => spoken = r);
-            Assert.True(Host.RunUntil(() => spoken != null) && spoken.success);
-            Environment.SetEnvironmentVariable(Microphone.InputWavVariable, spoken.filePath);
-            var replies = Listen(GlobalInteractionMessageId.EndReceiveTextFromChatGPT);
-
-            ConsoleScreen.Execute("mouse right 960 540");
-            Host.RunFrames(3);
-            ConsoleScreen.Execute("click Chat_Live_Switch");
-            Assert.True(Host.RunUntil(() => replies.Count == 1));
-            Environment.SetEnvironmentVariable(Microphone.InputWavVariable, null);
-            MicroSpeachConfig.ClearToken();
-
-            Assert.Equal("你说：今天天气很好", ((ReceiveTextFromChatGPT)replies[0]).content.Substring(0, 9));
-            Assert.True(Microphone.IsRecording(null));
-            ConsoleScreen.Execute("mouse right 960 540");
-            Host.RunFrames(3);
-            ConsoleScreen.Execute("click Chat_Live_Switch");
         }
 
         [Fact]

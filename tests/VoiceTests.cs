@@ -1,14 +1,16 @@
 using System;
 using System.IO;
+using Content.ChatGPT;
 using Content.MicroPhone;
 using Content.Scritps;
 using Content.VITS.MoeGoe.Scritps;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
 {
-    public class VoiceTests : EngineTest
+    public class VoiceTests : EngineTest, IClassFixture<ChatServerFixture>
     {
         private const string Text = "今天天气很好我们去公园";
 
@@ -127,6 +129,31 @@ namespace Tests
 
             // 0.1 s of lead and 0.2 s a character: one second holds the first four characters whole.
             Assert.Equal(Text.Substring(0, 4), Await(() => heard));
+        }
+
+        [Fact]
+        public void LiveModeAnswersWhatItHearsAndGoesOnListening()
+        {
+            MicroSpeachConfig.UpdateToken("user-key", "eastasia");
+            VITSResponse spoken = null;
+            MicroTextToSpeakIns.Ins.RecognizeText(Text, 1, 0, r => spoken = r);
+            var phrase = WaveLoader.WaveLoader.LoadAudioClip(Await(() => spoken).filePath, null, "phrase");
+            // The room is quiet for a second, while the user switches the desktop girl to live mode.
+            var samples = new float[phrase.samples * phrase.channels];
+            phrase.GetData(samples, 0);
+            var room = AudioClip.Create("room", phrase.samples + phrase.frequency, phrase.channels, phrase.frequency, false);
+            room.SetData(samples, phrase.frequency);
+            room.SaveAsWav(Path.Combine(dataDir, "room.wav"));
+            Environment.SetEnvironmentVariable(Microphone.InputWavVariable, Path.Combine(dataDir, "room.wav"));
+            StartProgram();
+            ChatGPTConfig.SetCustomAPI("sk-local");
+
+            ConsoleScreen.Execute("mouse right 960 540");
+            Host.RunFrames(3);
+            ConsoleScreen.Execute("click Chat_Live_Switch");
+            var conversation = EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation;
+            Assert.True(Host.RunUntil(() => conversation.GetLeatestSystemContent().StartsWith("你说：" + Text + "。")));
+            Assert.True(Microphone.IsRecording(null));
         }
 
         [Fact]

@@ -120,17 +120,18 @@ namespace Tests
         }
 
         [Fact]
-        public void AnOpenCommandIsAskedOnceThenRememberedAndRun()
+        public void AnOpenCommandIsAskedOnceAndRunThenRememberedAndRun()
         {
             var opened = Path.Combine(program.dataDir, "opened");
             SystemCMD.Ins.apps["浏览器"] = "touch '" + opened + "'";
             var before = _server.Count;
 
             ConsoleScreen.Execute("type chatContentCtrl/input 打开浏览器");
-            Assert.True(Host.RunUntil(() => DictDataManager.Instance.GetSys().cacheCmds.ContainsKey("打开浏览器")));
+            Assert.True(Host.RunUntil(() => File.Exists(opened) && DictDataManager.Instance.GetSys().cacheCmds.ContainsKey("打开浏览器")));
             Assert.Equal("浏览器", DictDataManager.Instance.GetSys().cacheCmds["打开浏览器"]);
             Assert.True(Host.RunUntil(() => Driver.CanSwitchMode()));
             Assert.Equal(before + 1, _server.Count);
+            File.Delete(opened);
 
             ConsoleScreen.Execute("type chatContentCtrl/input 打开浏览器");
             Assert.True(Host.RunUntil(() => File.Exists(opened)));

@@ -7,6 +7,9 @@ public class SettingPage : MonoBehaviour
 {
     public GameObject newAppProject;
     public GameObject saveAsStageBtn;
+    public GameObject exitSettingBtn;
+    public GameObject bigSettingBackBtn;
+    public GameObject clearResDataBtn;
     public TMP_InputField inputField;
     public AppProjectCtrl appProjectCtrl;
     public GameObject FileConent;
@@ -63,6 +66,9 @@ public class SettingPage : MonoBehaviour
     {
         UGUIEventListener.Get(saveAsStageBtn).onClick = OnSaveAsBtn;
         UGUIEventListener.Get(newAppProject).onClick = OnNewAppProject;
+        UGUIEventListener.Get(exitSettingBtn).onClick = OnExitSettingBtn;
+        UGUIEventListener.Get(bigSettingBackBtn).onClick = OnBigSettingBackBtn;
+        UGUIEventListener.Get(clearResDataBtn).onClick = OnClearResData;
     }
 
     private void OnExitSettingBtn(GameObject obj)

@@ -51,5 +51,21 @@ namespace Tests
             Assert.Equal(50f, moved.x, 3);
             Assert.Equal(-20f, moved.y, 3);
         }
+
+        [Fact]
+        public void ALanguageChosenOnTheSettingsPageChangesTheAboutTextsAndThePageCloses()
+        {
+            UIPageCtrl.Instance.OpenSetting("Language");
+            Host.Frame();
+            foreach (var (language, text) in new[] { ("EN", "Privacy Policy"), ("CN", "隐私政策") })
+            {
+                ConsoleScreen.Execute("click tabs/Language");
+                ConsoleScreen.Execute("set I18NDropDown " + language);
+                ConsoleScreen.Execute("click tabs/About");
+                Assert.Contains("appPrivate \"" + text + "\"", ConsoleScreen.Execute("tree"));
+            }
+            ConsoleScreen.Execute("click exitSettingBtn");
+            Assert.False(UIPageCtrl.Instance.HasShowedPage("SettingPage"));
+        }
     }
 }

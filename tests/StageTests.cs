@@ -257,6 +257,24 @@ namespace Tests
         }
 
         [Fact]
+        public void NodeDebugSwitchedOnWhileTheFacePageIsOpenPlacesTheNodesAndTrackingGoesOn()
+        {
+            StartStage();
+            UIPageCtrl.Instance.ShowAvatarPage();
+            Host.Frame();
+            ConsoleScreen.Execute("set tabs/Emotion on");
+            ConsoleScreen.Execute("click AvatarUIPage/emotionCapture");
+            Host.Frame();
+            UIPageCtrl.Instance.OpenSetting("Debug");
+            Host.Frame();
+            ConsoleScreen.Execute("set showCaptureNode 1");
+            Host.RunFrames(2);
+            ConsoleScreen.Execute("set showCaptureNode 0");
+            Assert.False(UIPageCtrl.Instance.HasShowedPage("ExceptionPage"));
+            Assert.NotEqual(GameObject.Find("H:0").transform.position, GameObject.Find("H:467").transform.position);
+        }
+
+        [Fact]
         public void GameModeWalksTheAvatarTheWayTheCameraLooksWhileWIsHeld()
         {
             StartStage();

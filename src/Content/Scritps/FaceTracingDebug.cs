@@ -29,7 +29,7 @@ namespace Content.Scritps
         List<GameObject> eyeRNodes = new List<GameObject>();
 
         /// <summary>
-        /// Nodes are rebuilt on every enable, so they are destroyed and the lists cleared here;
+        /// Nodes are rebuilt after every enable, so they are destroyed and the lists cleared here;
         /// otherwise a disable and enable cycle would double the node count.
         /// </summary>
         private void OnDisable()
@@ -54,11 +54,10 @@ namespace Content.Scritps
             eyeRNodes.Clear();
         }
 
-        private void OnEnable()
+        private void MakeNodes()
         {
-            // The flag is read only at enable time; turning it on later leaves the lists empty and
-            // DebugInfo would index out of range.
-            if (DebugSetting.showCaptureNode)
+            // Made when DebugInfo first needs them, so the flag may be switched on while the page is open.
+            if (faceNodes.Count == 0)
             {
                 for (int i = 0; i < FaceVertexCount; i++)
                 {
@@ -90,6 +89,7 @@ namespace Content.Scritps
         {
             if (DebugSetting.showCaptureNode)
             {
+                MakeNodes();
                 if (showHeadSphere)
                 {
                     var faceArr = _pipeline.FilterFaceVertexArray;

@@ -298,6 +298,20 @@ namespace Tests
             Assert.Equal(stopped, avatar.position);
         }
 
+        [Fact]
+        public void ADragOnTheTouchPadsJoystickWalksTheAvatar()
+        {
+            StartStage();
+            UIPageCtrl.Instance.ShowAvatarPage();
+            Host.Frame();
+            ConsoleScreen.Execute("click AvatarUIPage/gamePlayBtn");
+            Host.RunFor(0.5f);
+            var start = HomeAvatar.transform.position;
+
+            Assert.Equal("", ConsoleScreen.Execute("drag 1200 540 1200 640 0.5"));
+            Assert.InRange(Vector3.Distance(start, HomeAvatar.transform.position), 1f, 2.55f);
+        }
+
         // Holds the button while the mouse moves 20 px right and 5 px up a frame.
         private static void Drag(KeyCode button, int frames)
         {

@@ -257,6 +257,24 @@ namespace Tests
         }
 
         [Fact]
+        public void NodeDebugSwitchedOnWhileTheFacePageIsOpenPlacesTheNodesAndTrackingGoesOn()
+        {
+            StartStage();
+            UIPageCtrl.Instance.ShowAvatarPage();
+            Host.Frame();
+            ConsoleScreen.Execute("set tabs/Emotion on");
+            ConsoleScreen.Execute("click AvatarUIPage/emotionCapture");
+            Host.Frame();
+            UIPageCtrl.Instance.OpenSetting("Debug");
+            Host.Frame();
+            ConsoleScreen.Execute("set showCaptureNode 1");
+            Host.RunFrames(2);
+            ConsoleScreen.Execute("set showCaptureNode 0");
+            Assert.False(UIPageCtrl.Instance.HasShowedPage("ExceptionPage"));
+            Assert.NotEqual(GameObject.Find("H:0").transform.position, GameObject.Find("H:467").transform.position);
+        }
+
+        [Fact]
         public void GameModeWalksTheAvatarTheWayTheCameraLooksWhileWIsHeld()
         {
             StartStage();
@@ -278,6 +296,20 @@ namespace Tests
             var stopped = avatar.position;
             Host.RunFor(0.5f);
             Assert.Equal(stopped, avatar.position);
+        }
+
+        [Fact]
+        public void ADragOnTheTouchPadsJoystickWalksTheAvatar()
+        {
+            StartStage();
+            UIPageCtrl.Instance.ShowAvatarPage();
+            Host.Frame();
+            ConsoleScreen.Execute("click AvatarUIPage/gamePlayBtn");
+            Host.RunFor(0.5f);
+            var start = HomeAvatar.transform.position;
+
+            Assert.Equal("", ConsoleScreen.Execute("drag 1200 540 1200 640 0.5"));
+            Assert.InRange(Vector3.Distance(start, HomeAvatar.transform.position), 1f, 2.55f);
         }
 
         // Holds the button while the mouse moves 20 px right and 5 px up a frame.

@@ -206,12 +206,17 @@ namespace UnityEngine
             return t.gameObject;
         }
 
-        // `m_IsActive` is the object's own flag; `a.b` sets field b inside the serialized field a.
+        // `m_IsActive` is the object's own flag, `m_LocalPosition` its transform's; `a.b` sets field b inside the serialized field a.
         private static void SetValue(GameObject root, GameObject go, string field, string value)
         {
             if (field == "m_IsActive")
             {
                 go.SetActive(bool.Parse(value));
+                return;
+            }
+            if (field == "m_LocalPosition")
+            {
+                go.transform.localPosition = (Vector3)Convert(root, typeof(Vector3), value);
                 return;
             }
             var path = field.Split('.');

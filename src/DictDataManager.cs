@@ -388,11 +388,16 @@ public class DictDataManager
 
     /// <summary>
     /// The first type, in ItemType order, whose import accepts the file's extension; Count when
-    /// none does. A .vmd is taken as Anim, a .vrm or .pmx as Avator.
+    /// none does. A .vmd goes by its VMD kind, a .vrm or .pmx is Avator.
     /// </summary>
     public ItemType GetItemTypeByFilePath(string filePath)
     {
         string extension = Path.GetExtension(filePath).ToLower();
+        if (extension == ".vmd")
+        {
+            var vmdType = UnityVMDReader.VMDReader.GetVMDType(filePath);
+            return vmdType == UnityVMDReader.VMD.VMDType.Camera ? ItemType.CameraPose : vmdType == UnityVMDReader.VMD.VMDType.Face ? ItemType.Emotion : ItemType.Anim;
+        }
         foreach (var itemType in catalogueTypes)
         {
             if (GetImportCtrl(itemType).GetSupportFileExtends().Contains(extension))

@@ -24,7 +24,7 @@ namespace COM3D2.ModelExportMMD
         public string Export(List<SkinnedMeshRenderer> skins)
         {
             var first = skins.Find(s => s != null);
-            var animator = first != null ? first.GetComponentInParent<Animator>() : null;
+            var animator = first != null ? first.GetComponentInParent<Animator>(true) : null;
             var root = animator != null ? animator.transform : first != null ? first.transform.root : null;
             if (root == null)
                 return null;

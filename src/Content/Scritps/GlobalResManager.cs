@@ -320,7 +320,7 @@ namespace Content.Scritps
             {
                 loadAvatar = (await LogicPMXModelLoader.LoadAvatarModelData(filePath, datas, DebugSetting.GetAvatarSplit())).gameObject;
             }
-            else if (filePath.ToLower().EndsWith(".fbx"))
+            else if (filePath.ToLower().EndsWith(".fbx") || filePath.ToLower().EndsWith(".obj") || filePath.ToLower().EndsWith(".glb"))
             {
                 loadAvatar = (await TriLibCoreModelLoader.LoadModel(filePath, datas)).gameObject;
             }

@@ -33,7 +33,7 @@ namespace Content.Scritps {
         Transform bagTrans => bindAnimator.transform; // 预计不支持从子节点
         Transform bagSource => bindAnimator.transform; // 包子等背包绑定的节点-[弃用]
         Quaternion bagInitQuaternion; // 包子初期rotation
-        Animator bindAnimator;
+        [SerializeField] Animator bindAnimator;
 
         /// <summary>
         /// The order matters here. Bone references must be assigned to the constraints before

@@ -138,7 +138,7 @@ namespace Content.Scritps
         /// </summary>
         public static GameObject CloneGameObjectOnlyWithSRM(List<SkinnedMeshRenderer> smrs)
         {
-            Transform root = smrs[0].GetComponentInParent<Animator>()?.transform ?? smrs[0].transform.root;
+            Transform root = smrs[0].GetComponentInParent<Animator>(true)?.transform ?? smrs[0].transform.root;
             var keep = new HashSet<string>();
             foreach (var smr in smrs)
             {

@@ -212,6 +212,7 @@ namespace Content.Scritps
         {
             Instance.DestroyAllModels();
             DictDataManager.Instance.NewAppData();
+            EnvInstanceCtrl.Instance.PlayEnvModel();
             UIPageCtrl.Instance.OpenMainPage();
         }
         
@@ -219,6 +220,7 @@ namespace Content.Scritps
         {
             Instance.DestroyAllModels();
             DictDataManager.Instance.OpenAppData(filePath);
+            EnvInstanceCtrl.Instance.PlayEnvModel();
             UIPageCtrl.Instance.OpenMainPage();
         }
 

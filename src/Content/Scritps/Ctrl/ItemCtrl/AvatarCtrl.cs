@@ -352,6 +352,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             {
                 Debug.LogError("异步加载删除的问题，暂时这么处理");
                 ReturnObject();
+                return;
             }
 
             var animator = resObject.GetComponent<Animator>();
@@ -401,7 +402,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
         /// Skin data is applied in order: show own parts, hide listed ones, delete custom parts no
         /// longer listed, then bind missing ones.
         /// </summary>
-        async Task BindCustomSkinPart()
+        public async Task BindCustomSkinPart()
         {
             UIPageCtrl.Instance.ShowLoading("BindCustomSkinPart");
             var avatarSkinPart = DictDataManager.Instance.GetCloneAvatarSkinData(bindResItem);

@@ -202,8 +202,9 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             if (resObject != null)
             {
                 // ReturnObject assumes bindResItem is set whenever resObject is, since the pool is
-                // keyed by the bound item's resUrl. resObject is not cleared afterwards.
+                // keyed by the bound item's resUrl.
                 GlobalResManager.Instance.PoolDestroy(resObject, bindResItem.resUrl);
+                resObject = null;
             }
         }
 

@@ -97,11 +97,13 @@ namespace Tests
             return pmx;
         }
 
-        // A VMD motion with no key frames: the header, the model name and five empty counts.
-        private static byte[] EmptyVmd()
+        // A VMD of no bone key frames: the header, the model name, five counts, and as many zero face and camera frames as asked.
+        private static byte[] EmptyVmd(int faces = 0, int cameras = 0)
         {
-            var vmd = new byte[30 + 20 + 5 * 4];
+            var vmd = new byte[30 + 20 + 5 * 4 + faces * 23 + cameras * 61];
             System.Text.Encoding.ASCII.GetBytes("Vocaloid Motion Data 0002").CopyTo(vmd, 0);
+            BitConverter.GetBytes(faces).CopyTo(vmd, 54);
+            BitConverter.GetBytes(cameras).CopyTo(vmd, 58 + faces * 23);
             return vmd;
         }
 
@@ -114,8 +116,9 @@ namespace Tests
                 archive.CreateEntryFromFile(ExportPmx(), "Body/Body.pmx");
                 using (var writer = new StreamWriter(archive.CreateEntry("Body/readme.txt").Open()))
                     writer.Write("Credit the author.");
-                using (var stream = archive.CreateEntry("Anim/dance.vmd").Open())
-                    stream.Write(EmptyVmd(), 0, EmptyVmd().Length);
+                foreach (var (entry, vmd) in new[] { ("Anim/dance.vmd", EmptyVmd()), ("Anim/smile.vmd", EmptyVmd(faces: 1)), ("Anim/pan.vmd", EmptyVmd(cameras: 1)) })
+                    using (var stream = archive.CreateEntry(entry).Open())
+                        stream.Write(vmd, 0, vmd.Length);
             }
             return zip;
         }
@@ -177,6 +180,8 @@ namespace Tests
             Assert.False(UIPageCtrl.Instance.HasShowedPage("ImportPage"));
             Assert.Contains(Catalogue("avators"), item => (string)item["resUrl"] == "res/avators/Pack/Body/Body.pmx");
             Assert.Contains(Catalogue("anims"), item => (string)item["name"] == "dance" && (string)item["resUrl"] == "res/avators/Pack/Anim/dance.vmd");
+            Assert.Contains(Catalogue("emotions"), item => (string)item["resUrl"] == "res/avators/Pack/Anim/smile.vmd");
+            Assert.Contains(Catalogue("cameras"), item => (string)item["resUrl"] == "res/avators/Pack/Anim/pan.vmd");
             Assert.Equal("dance", HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Anim).GetBindResItem().name);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -201,6 +202,33 @@ namespace Tests
             var team = TeamInstanceCtrl.Instance.GetSceneAvatarCtrls();
             Assert.Equal(new[] { "Slot0", "Slot1", "Slot2" }, team.Select(c => c.GetCtrl(ItemType.Avator).GetCtrlRoot().transform.parent.name));
             Assert.All(team, c => Assert.True(c.GetCtrl(ItemType.Avator).GetResObject().activeInHierarchy));
+        }
+
+        [Fact]
+        public void AProjectOpenedFromTheSettingsPageShowsItsOwnScene()
+        {
+            OpenStage();
+            var stage = new GameObject("Stage").AddComponent<SkinnedMeshRenderer>();
+            stage.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up } };
+            stage.sharedMesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+            stage.bones = new[] { stage.transform };
+            var pmx = LogicPMXModelLoader.ExportSMRS(new List<SkinnedMeshRenderer> { stage }, dataDir, "Stage").Result;
+            Object.DestroyImmediate(stage.gameObject);
+            var scene = VRMInstanceCtrl.Instance.GetItemCtrl(ItemType.Scene);
+            scene.OnSelectItem(new ResItem { name = "Stage", resUrl = pmx, resItemSaveType = ResItemSaveType.DESKTOP_FILE });
+            Assert.True(Host.RunUntil(() => scene.GetBindResItem().name == "Stage", 5f));
+            var shown = scene.GetResObject();
+            DictDataManager.Instance.SaveAppProjectDataAs("staged");
+
+            // A new project plays the default scene; the settings page's file tab opens the saved one again.
+            VRMInstanceCtrl.Instance.NewApp();
+            Assert.Equal("DefaultScene", scene.GetBindResItem().name);
+            Assert.False(shown.activeInHierarchy);
+            ConsoleScreen.Execute("click MainUIPage/settingBtn");
+            Host.Frame();
+            Assert.Equal("", ConsoleScreen.Execute("click FileConent/gridLayoutGroup/wifiFileItem(Clone)/addBtn"));
+            Assert.True(Host.RunUntil(() => scene.GetBindResItem().name == "Stage", 5f));
+            Assert.True(shown.activeInHierarchy);
         }
 
         private static readonly string[] Morphs = { "あ", "い", "う", "え", "お", "ウィンク", "ウィンク右" };

@@ -231,6 +231,59 @@ namespace Tests
             Assert.True(shown.activeInHierarchy);
         }
 
+        [Fact]
+        public void SkinPartExportedFromTheSplitPageIsWornThroughTheSkinChangePageInPlaceOfAnOwnPart()
+        {
+            StartStage();
+            UIPageCtrl.Instance.ShowAvatarPage();
+            Host.Frame();
+            // Two parts skinned to the default avatar's head, written as a .vrm by the split page's exporter.
+            var head = HomeAvatar.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Head);
+            var parts = new[] { "body", "hair" }.Select(name =>
+            {
+                var smr = new GameObject(name).AddComponent<SkinnedMeshRenderer>();
+                smr.transform.SetParent(HomeAvatar.transform, false);
+                smr.sharedMesh = new Mesh { vertices = new[] { head.position, head.position + Vector3.up, head.position + Vector3.right } };
+                smr.sharedMesh.boneWeights = Enumerable.Repeat(new BoneWeight { weight0 = 1f }, 3).ToArray();
+                smr.sharedMesh.bindposes = new[] { head.worldToLocalMatrix };
+                smr.sharedMesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+                smr.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                smr.bones = new[] { head };
+                return smr;
+            }).ToList();
+            var export = Content.Scritps.Model.VRMFileLoader.ExportSMRS(parts, dataDir, "Duo");
+            Assert.True(Host.RunUntil(() => export.IsCompleted, 5f));
+            parts.ForEach(smr => Object.DestroyImmediate(smr.gameObject));
+            HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().PlayRes(new ResItem { name = "Duo", resUrl = export.Result, resItemSaveType = ResItemSaveType.DESKTOP_FILE }, ItemType.Avator);
+            Assert.True(Host.RunUntil(() => HomeAvatar?.name == "Duo", 10f));
+            var driver = HomeAvatar.GetComponent<CrossAnimPlayerDriver>();
+
+            ConsoleScreen.Execute("click AvatarUIPage/avatarSplitBtn");
+            Host.Frame();
+            Object.FindObjectOfType<MeshSplitPage>().items[1].Toggle.isOn = true;
+            Assert.Equal("", ConsoleScreen.Execute("click MeshSplitPage/exportPMXBtn"));
+            Assert.True(Host.RunUntil(() => DictDataManager.Instance.GetResItems(ItemType.SkinPart).Count == 1, 10f));
+            var part = DictDataManager.Instance.GetResItems(ItemType.SkinPart)[0];
+            Assert.Equal("", ConsoleScreen.Execute("click meshSplitMode/exit"));
+
+            // On the skin-change page the exported part is worn and the avatar's own second part hidden.
+            Assert.Equal("", ConsoleScreen.Execute("click AvatarUIPage/changeSKinBtn"));
+            Host.Frame();
+            var rows = Object.FindObjectsOfType<SkinPartItem>();
+            rows.First(r => r.key == part.resUrl).Toggle.isOn = true;
+            Assert.True(Host.RunUntil(() => driver.HasCustomSkinPart(part.resUrl), 10f));
+            rows.First(r => r.key == driver.GetSkinBySelf()[1].name).Toggle.isOn = false;
+            Host.Frame();
+
+            // The part was cut from the hidden avatar, so it keeps the humanoid that binds it.
+            Assert.NotNull(driver.CustomSmrs[0].pool.GetComponent<Animator>()?.avatar);
+            Assert.Equal(new[] { true, false }, driver.GetSkinBySelf().Select(smr => smr.enabled));
+            Assert.Equal(3, HomeAvatar.GetComponentsInChildren<SkinnedMeshRenderer>().Length);
+            var saved = JObject.Parse(File.ReadAllText(DictDataManager.PersisUserDirPath + "/systemData"))["avatarSkinDatas"][export.Result];
+            Assert.Equal(new[] { driver.GetSkinBySelf()[1].name }, saved["removeSelfSmr"].Select(t => (string)t));
+            Assert.Equal(new[] { part.resUrl }, saved["addSkinParts"].Select(t => (string)t));
+        }
+
         private static readonly string[] Morphs = { "あ", "い", "う", "え", "お", "ウィンク", "ウィンク右" };
 
         // The sample's neutral face, then the same face rolled 20 degrees in the image with its mouth

@@ -14,6 +14,8 @@ namespace UnityEngine
         private static readonly MainThreadContext s_context = new MainThreadContext();
         private static Thread s_mainThread;
         private static float s_fixedAccumulator;
+        private static readonly Stopwatch s_watch = Stopwatch.StartNew();
+        private static double s_last;
 
         public static bool quitRequested { get; internal set; }
 
@@ -105,22 +107,40 @@ namespace UnityEngine
         // ends when it returns false or the application quits.
         public static void Run(Func<bool> between)
         {
-            var watch = Stopwatch.StartNew();
-            var last = watch.Elapsed.TotalSeconds;
+            s_last = s_watch.Elapsed.TotalSeconds;
             while (!quitRequested)
             {
-                var now = watch.Elapsed.TotalSeconds;
-                Frame((float)Math.Min(Math.Max(now - last, 0.001), 0.1));
-                last = now;
+                PacedFrame(0.1f);
                 if (!between())
                     break;
-                var sleep = 1000.0 / 60 - (watch.Elapsed.TotalSeconds - now) * 1000;
-                if (sleep > 0)
-                    Thread.Sleep((int)sleep);
             }
         }
 
-        // Ends the application as Unity does: OnApplicationQuit on every script, then PlayerPrefs saved.
+        // Runs frames of the real-time loop until the given engine time, and as much real time, has passed; `each` runs after each frame.
+        public static void RunPaced(float seconds, Action each = null)
+        {
+            var end = Time.time + seconds;
+            s_last = Math.Max(s_last, s_watch.Elapsed.TotalSeconds - 1.0 / 60);
+            while (Time.time < end - 1e-5f && !quitRequested)
+            {
+                PacedFrame(Math.Min(end - Time.time, 0.1f));
+                each?.Invoke();
+            }
+        }
+
+        // Sleeps out the rest of a 60th of a second since the last frame, then runs a frame as long as the real time passed, up to `most`.
+        private static void PacedFrame(float most)
+        {
+            var sleep = s_last + 1.0 / 60 - s_watch.Elapsed.TotalSeconds;
+            if (sleep > 0)
+                Thread.Sleep((int)(sleep * 1000));
+            var now = s_watch.Elapsed.TotalSeconds;
+            Frame((float)Math.Min(Math.Max(now - s_last, 0.001), most));
+            s_last = now;
+        }
+
+        // Ends the application as Unity does: OnApplicationQuit on every script, then the scene unloaded (OnDisable on
+        // every object while the whole scene stands, then OnDestroy), then PlayerPrefs saved.
         public static void Quit()
         {
             foreach (var c in Lifecycle.all.ToArray())
@@ -128,6 +148,13 @@ namespace UnityEngine
                 if (!c.destroyed)
                     Lifecycle.Send(c, "OnApplicationQuit");
             }
+            foreach (var go in SceneRoots.AllGameObjects())
+            {
+                foreach (var c in go.components.ToArray())
+                    Lifecycle.Disable(c, true);
+            }
+            foreach (var root in SceneRoots.roots.ToArray())
+                root.DestroyNow();
             PlayerPrefs.Save();
             quitRequested = true;
         }
@@ -148,6 +175,7 @@ namespace UnityEngine
             quitRequested = false;
             Time.Reset();
             Input.Reset();
+            Microphone.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
         }

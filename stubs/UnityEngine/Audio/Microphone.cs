@@ -42,9 +42,9 @@ namespace UnityEngine
                 return null;
             }
             var clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
-            var wav = Environment.GetEnvironmentVariable(InputWavVariable);
             if (s_room == null)
             {
+                var wav = Environment.GetEnvironmentVariable(InputWavVariable);
                 s_room = new float[0];
                 s_roomRate = frequency;
                 s_roomStart = Time.time;

@@ -97,7 +97,8 @@ namespace UnityEngine.EventSystems
         private static GameObject Find(string path, IEnumerable<GameObject> objects = null)
         {
             path = Regex.Replace(path, "#1(?=/|$)", "");
-            var paths = (objects ?? ActiveUI()).SelectMany(g => new[] { (g, p: PathOf(g.transform)), (g, p: Regex.Replace(PathOf(g.transform), "#[0-9]+(?=/|$)", "")) }).ToList();
+            var paths = (objects ?? ActiveUI()).Select(g => (g, p: PathOf(g.transform)))
+                .SelectMany(x => new[] { x, (x.g, p: Regex.Replace(x.p, "#[0-9]+(?=/|$)", "")) }).ToList();
             return paths.FirstOrDefault(x => x.p == path).g ?? paths.FirstOrDefault(x => x.p.EndsWith("/" + path)).g;
         }
 

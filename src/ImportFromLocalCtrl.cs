@@ -25,9 +25,13 @@ public class ImportFromLocalCtrl : MonoBehaviour
     private void Start()
     {
         wifiFileItem.gameObject.SetActive(false);
-        // This subscription is never removed, so a destroyed instance can still receive import
-        // events.
+        // Removed in OnDestroy, so a destroyed instance receives no import events.
         GlobalInteraction.onImportZipDir += OnFileImported;
+    }
+
+    private void OnDestroy()
+    {
+        GlobalInteraction.onImportZipDir -= OnFileImported;
     }
 
     private void OnFileImported(string unZipDir)

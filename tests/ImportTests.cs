@@ -162,7 +162,8 @@ namespace Tests
             Host.Attach();
             StartProgram();
             ClickMenu("ImportAvatar");
-            Run(MakePack());
+            var zip = MakePack();
+            Run(zip);
             Assert.True(Host.RunUntil(() => UIPageCtrl.Instance.HasShowedPage("SelectZipModelPage"), 10f));
             Host.Frame();
             Assert.Equal("", Run("click SelectZipModelPage/closeBtn"));
@@ -183,6 +184,14 @@ namespace Tests
             Assert.Contains(Catalogue("emotions"), item => (string)item["resUrl"] == "res/avators/Pack/Anim/smile.vmd");
             Assert.Contains(Catalogue("cameras"), item => (string)item["resUrl"] == "res/avators/Pack/Anim/pan.vmd");
             Assert.Equal("dance", HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Anim).GetBindResItem().name);
+
+            // An archive opened after the import page is gone is listed with no error.
+            UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<ImportPage>(true).gameObject);
+            ClickMenu("ImportAvatar");
+            Run(zip);
+            Assert.True(Host.RunUntil(() => UIPageCtrl.Instance.HasShowedPage("SelectZipModelPage"), 10f));
+            Host.Frame();
+            Assert.False(UIPageCtrl.Instance.HasShowedPage("ExceptionPage"));
         }
 
         [Fact]

@@ -215,6 +215,11 @@ namespace Tests
             var pmx = LogicPMXModelLoader.ExportSMRS(new List<SkinnedMeshRenderer> { stage }, dataDir, "Stage").Result;
             Object.DestroyImmediate(stage.gameObject);
             var scene = VRMInstanceCtrl.Instance.GetItemCtrl(ItemType.Scene);
+            // A scene file that is no model fails to load, shows why and takes its loading page away.
+            File.WriteAllText(Path.Combine(dataDir, "Broken.pmx"), "no model");
+            scene.OnSelectItem(new ResItem { name = "Broken", resUrl = Path.Combine(dataDir, "Broken.pmx"), resItemSaveType = ResItemSaveType.DESKTOP_FILE });
+            Assert.True(Host.RunUntil(() => UIPageCtrl.Instance.HasShowedPage("ExceptionPage"), 5f));
+            Assert.False(UIPageCtrl.Instance.HasShowedPage("LoadingPage"));
             scene.OnSelectItem(new ResItem { name = "Stage", resUrl = pmx, resItemSaveType = ResItemSaveType.DESKTOP_FILE });
             Assert.True(Host.RunUntil(() => scene.GetBindResItem().name == "Stage", 5f));
             var shown = scene.GetResObject();

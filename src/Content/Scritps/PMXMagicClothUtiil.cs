@@ -127,8 +127,8 @@ namespace Content.Scritps {
             int createCollideCount = 0;
             for (int j = 0; j < mmdModel.RawMMDModel.Rigidbodies.Length; j++) {
                 MMDRigidBody rigid = mmdModel.RawMMDModel.Rigidbodies[j];
-                // Rigid bodies pointing past the bone array are skipped.
-                if (bones.Length <= rigid.AssociatedBoneIndex) {
+                // Rigid bodies with no bone (-1) or pointing past the bone array are skipped.
+                if (rigid.AssociatedBoneIndex < 0 || bones.Length <= rigid.AssociatedBoneIndex) {
                     continue;
                 }
                 GameObject transform = bones[rigid.AssociatedBoneIndex].gameObject;
@@ -202,7 +202,7 @@ namespace Content.Scritps {
                 MMDRigidBody rigidBody2 = mmdModel.RawMMDModel.Rigidbodies[joint.AssociatedRigidBodyIndex[1]];
                 int fromBoneIndex = rigidBody1.AssociatedBoneIndex;
                 int toBoneIndex = rigidBody2.AssociatedBoneIndex;
-                if (bones.Length <= fromBoneIndex || bones.Length <= toBoneIndex) {
+                if (fromBoneIndex < 0 || toBoneIndex < 0 || bones.Length <= fromBoneIndex || bones.Length <= toBoneIndex) {
                     continue;
                 }
                 Transform fromBone = bones[fromBoneIndex];
@@ -266,7 +266,8 @@ namespace Content.Scritps {
                 var processor = BuildPMXChainProcessor(point, point.rigidBody);
                 processor.isUseLocalRadiusAndColliderMask = true;
                 chainProcessList.Add(processor);
-                // The root point is added as the processor's child, so it is also in rootBones.
+                // The root point is destroyed by now and compares equal to null, so AddChild skips
+                // it; rootBones hold only the root's children.
                 processor.AddChild(point);
                 
             } else {

@@ -217,7 +217,7 @@ namespace Content.Scritps
       for (int i = 0; i < finaCount; i++)
       {
         var item = mmdModel.RawMMDModel.Rigidbodies[i];
-        if (bones.Length > item.AssociatedBoneIndex)
+        if (item.AssociatedBoneIndex >= 0 && bones.Length > item.AssociatedBoneIndex)
         {
           var bone = bones[item.AssociatedBoneIndex].gameObject;
           // When an alternate bone maps to an original, the collider is attached to the original
@@ -341,9 +341,9 @@ namespace Content.Scritps
         int fromBoneIndex = jointFromBoneRigidBodyData.AssociatedBoneIndex;
         int toBoneIndex = jointToBoneRigidBodyData.AssociatedBoneIndex;
 
-        //如果骨骼列表索引小于任意含有关节约束的刚体的骨骼对象索引
+        //如果骨骼列表索引小于任意含有关节约束的刚体的骨骼对象索引,或刚体没有骨骼(-1)
         //会导致数组越界,因此要判断
-        if (bones.Length > fromBoneIndex && bones.Length > toBoneIndex)
+        if (fromBoneIndex >= 0 && toBoneIndex >= 0 && bones.Length > fromBoneIndex && bones.Length > toBoneIndex)
         {
           var fromBone = bones[fromBoneIndex];
           var toBone = bones[toBoneIndex];

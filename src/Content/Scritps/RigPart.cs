@@ -75,7 +75,7 @@ namespace Content.Scritps {
             rightFoot.data.mid = animator.GetBoneTransform(HumanBodyBones.RightLowerLeg);
             rightFoot.data.tip = animator.GetBoneTransform(HumanBodyBones.RightFoot);
 
-            MapInteractionPosition(animator);
+            MapInteractionPosition();
 
             RegisterInteractionAction();
             InteractionHipRoot(false);
@@ -233,7 +233,7 @@ namespace Content.Scritps {
         }
 
         [ContextMenu(nameof(MapInteractionPosition))]
-        public void MapInteractionPosition(Animator animator) {
+        public void MapInteractionPosition() {
             SetHip();
             SetHeadAim();
             SetChest();

@@ -71,18 +71,21 @@ namespace Content.Test
             // Exports from a clone so the source hierarchy is not changed; the clone is destroyed
             // afterwards.
             var clone = Util.CloneGameObjectOnlyWithSRM(new List<SkinnedMeshRenderer>() { source });
-            var data = VRMExporter.Export(new (), clone.gameObject,new RuntimeTextureSerializer());
-            if (data != null) {
-                var exportedBytes = data.ToGlbBytes();
-                // The runtime import runs before the file write, so a failed import skips writing
-                // the file.
-                await VRMFileLoader.ImportRuntime(source.name, exportedBytes);
-                await File.WriteAllBytesAsync(
-                        "Assets/Art/VRM//export_" + source.name + ".vrm",
-                        exportedBytes
-                );
+            try {
+                var data = VRMExporter.Export(new (), clone.gameObject,new RuntimeTextureSerializer());
+                if (data != null) {
+                    var exportedBytes = data.ToGlbBytes();
+                    // The runtime import runs before the file write, so a failed import skips
+                    // writing the file.
+                    await VRMFileLoader.ImportRuntime(source.name, exportedBytes);
+                    await File.WriteAllBytesAsync(
+                            "Assets/Art/VRM//export_" + source.name + ".vrm",
+                            exportedBytes
+                    );
+                }
+            } finally {
+                Destroy(clone);
             }
-            Destroy(clone);
         }
 
 

@@ -377,7 +377,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 Debug.LogError("not has animator");
             }
 
-            resObject.GetComponentInChildren<RigPart>().EnableCollider(false);
+            resObject.GetComponentInChildren<RigPart>()?.EnableCollider(false);
             //赋值皮肤
             await BindCustomSkinPart();
 
@@ -408,6 +408,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             var avatarSkinPart = DictDataManager.Instance.GetCloneAvatarSkinData(bindResItem);
             if (avatarSkinPart == null)
             {
+                UIPageCtrl.Instance.HideLoading();
                 return;
             }
 

@@ -56,8 +56,15 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             if (newObj == null)
             {
                 UIPageCtrl.Instance.ShowLoading("加载场景");
-                Transform res = await LogicPMXModelLoader.LoadPMXModelData(resItem.fullResUrl, datas, false);
-                UIPageCtrl.Instance.HideLoading();
+                Transform res;
+                try
+                {
+                    res = await LogicPMXModelLoader.LoadPMXModelData(resItem.fullResUrl, datas, false);
+                }
+                finally
+                {
+                    UIPageCtrl.Instance.HideLoading();
+                }
 
                 newObj = res.gameObject;
                 GlobalResManager.Instance.RegisterPoolSource(resItem.resUrl, newObj);
@@ -147,20 +154,25 @@ namespace Content.Scritps.Ctrl.ItemCtrl
             if (newObj == null)
             {
                 UIPageCtrl.Instance.ShowLoading("加载场景");
-                // Sandbox directory items load through the resource manager, and the import page
-                // is closed first. Other external items are read as a PMX file.
-                if (resItem.resItemSaveType == ResItemSaveType.SANDBOX_DIR)
+                try
                 {
-                    UIPageCtrl.Instance.HideImportPage();
-                    newObj = await GlobalResManager.Instance.LoadSceneResItemDir(resItem);
+                    // Sandbox directory items load through the resource manager, and the import
+                    // page is closed first. Other external items are read as a PMX file.
+                    if (resItem.resItemSaveType == ResItemSaveType.SANDBOX_DIR)
+                    {
+                        UIPageCtrl.Instance.HideImportPage();
+                        newObj = await GlobalResManager.Instance.LoadSceneResItemDir(resItem);
+                    }
+                    else
+                    {
+                        Transform res = await LogicPMXModelLoader.LoadPMXModel(resItem.fullResUrl, false);
+                        newObj = res.gameObject;
+                    }
                 }
-                else
+                finally
                 {
-                    Transform res = await LogicPMXModelLoader.LoadPMXModel(resItem.fullResUrl, false);
-                    newObj = res.gameObject;
+                    UIPageCtrl.Instance.HideLoading();
                 }
-
-                UIPageCtrl.Instance.HideLoading();
 
                 GlobalResManager.Instance.RegisterPoolSource(resItem.resUrl, newObj);
                 GlobalResManager.Instance.TryGetTexture2D(resItem.fullHeadResUrl, resItem.isInner, (texture2D) =>

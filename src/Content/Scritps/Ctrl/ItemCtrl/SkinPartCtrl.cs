@@ -9,9 +9,6 @@ namespace Content.Scritps.Ctrl.ItemCtrl
         {
         }
 
-        /// <summary>
-        /// Getter-only with no initializer, so it always returns ItemType's default value.
-        /// </summary>
-        public override ItemType itemType { get; }
+        public override ItemType itemType => ItemType.SkinPart;
     }
 }

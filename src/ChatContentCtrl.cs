@@ -115,7 +115,7 @@ public class ChatContentCtrl : MonoBehaviour
 
     private object OnSpeakToTextFailed(object arg)
     {
-        response.text = "\n<color=#FF0000>识别试音失败...\n</color>";
+        response.text += "\n<color=#FF0000>识别试音失败...\n</color>";
         return null;
     }
 

@@ -67,9 +67,9 @@ public class ChatFileItem : MonoBehaviour
         // Leaves edit mode before validating, so a refused name still closes the editor. The field
         // keeps the rejected text.
         SetNormalMode();
-        // An unchanged name is not a rename and skips the duplicate check, which would otherwise
-        // match this chat itself.
-        if (InputField.text.Equals(chatName))
+        // An unchanged or empty name is not a rename; the unchanged one skips the duplicate check,
+        // which would otherwise match this chat itself.
+        if (InputField.text.Equals(chatName) || string.IsNullOrEmpty(InputField.text))
             return;
         if(ChatLocalDataCtrl.ContainChat(InputField.text))
         {

@@ -131,9 +131,11 @@ public class ChatGPTVITSSetting : MonoBehaviour
         UnityEngine.Debug.LogWarning("switch audio engine:" + arg0);
         TTSCtrl.TtsType = (TTSType)arg0;
         // Switching engine changes the voice list, so the voice dropdown is rebuilt and set back
-        // to the first entry.
+        // to the first entry, which is shown and spoken with even when the index was 0 already.
         InputDropDown(audioAvatar, TTSCtrl.GetSpeakders());
-        audioAvatar.value = 0;
+        audioAvatar.SetValueWithoutNotify(0);
+        audioAvatar.RefreshShownValue();
+        OnaudioAvatar(0);
     }
 
     private void OnclearazurTokenBtn(GameObject obj)

@@ -27,6 +27,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ARenameInTheChatFileRowIsCancelledOrRefusedWhenLeftEmpty()
+        {
+            StartProgram();
+            ChatInsCtrl.instance.NewChatFile();
+            ConsoleScreen.Execute("mouse right 960 540");
+            Host.RunFrames(3);
+            Assert.Equal("", ConsoleScreen.Execute("click OpenChatRecord"));
+            Host.Frame();
+            var row = Object.FindObjectOfType<ChatFileItem>();
+            var name = row.chatName;
+
+            ConsoleScreen.Execute("click ChatFileItemPrefab(Clone)/editorBtn");
+            row.InputField.text = "other";
+            Assert.Equal("", ConsoleScreen.Execute("click ChatFileItemPrefab(Clone)/calcleEditorBtn"));
+            Assert.False(row.InputField.gameObject.activeSelf);
+            Assert.Equal(name, row.InputField.text);
+
+            ConsoleScreen.Execute("click ChatFileItemPrefab(Clone)/editorBtn");
+            row.InputField.text = "";
+            ConsoleScreen.Execute("click ChatFileItemPrefab(Clone)/saveBtn");
+            Assert.Equal(name, row.Text.text);
+            Assert.Equal(name, ChatInsCtrl.instance.GetCurrentChatFile());
+            Assert.True(ChatLocalDataCtrl.ContainChat(name));
+        }
+
+        [Fact]
         public void ChatInsCtrlCreatesRenamesAndSelectsChatFiles()
         {
             var chats = ChatInsCtrl.instance;

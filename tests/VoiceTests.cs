@@ -154,6 +154,33 @@ namespace Tests
             var conversation = EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation;
             Assert.True(Host.RunUntil(() => conversation.GetLeatestSystemContent().StartsWith("你说：" + Text + "。")));
             Assert.True(Microphone.IsRecording(null));
+
+            // Back on the desktop the girl chats again, and the menu switches her to live mode once more.
+            UIPageCtrl.Instance.HidePage("AIDesktopGirlPage");
+            UIPageCtrl.Instance.ShowAIDesktopGirlPage();
+            ConsoleScreen.Execute("mouse right 960 540");
+            Host.RunFrames(3);
+            var label = UnityEngine.Object.FindObjectOfType<AIChatLiveSwitch>().desc;
+            Assert.Equal("对话模式", label.text);
+            ConsoleScreen.Execute("click Chat_Live_Switch");
+            Assert.Equal("主播模式", label.text);
+        }
+
+        [Fact]
+        public void ChoosingTheMoeGoeEngineOnTheSettingsPageShowsItsFirstVoice()
+        {
+            var moeGoe = MoeGoeDir();
+            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", Path.Combine(moeGoe, "MoeGoe.exe"));
+            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", Path.Combine(moeGoe, "model.pth"));
+            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", Path.Combine(moeGoe, "config.json"));
+            StartProgram();
+            UIPageCtrl.Instance.OpenSetting("");
+            Host.Frame();
+            ConsoleScreen.Execute("click tabs/ChatGPTVITS");
+            Host.Frame();
+
+            Assert.Equal("", ConsoleScreen.Execute("set switchAudio MOEGOE"));
+            Assert.Equal("小雪", UnityEngine.Object.FindObjectOfType<ChatGPTVITSSetting>().audioAvatar.captionText.text);
         }
 
         [Fact]

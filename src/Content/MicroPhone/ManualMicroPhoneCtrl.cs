@@ -49,7 +49,7 @@ namespace Content.MicroPhone
             // realtimeSinceStartup is unaffected by Time.timeScale, so paused games still measure
             // real duration.
             startTime = Time.realtimeSinceStartup;
-            clip = Microphone.Start(microphoneName, true, clipLength, 44100);
+            clip = Microphone.Start(microphoneName, false, clipLength, 44100);
 
             return clip;
         }
@@ -68,8 +68,8 @@ namespace Content.MicroPhone
             {
                 float record_time = Time.realtimeSinceStartup - startTime;
                 // Elapsed wall-clock time sets the kept length; 2.5 s at 44100 Hz gives 110250
-                // samples.
-                int recoredSample = (int)(record_time * clip.frequency);
+                // samples. The clip does not loop, so a longer hold keeps its first clipLength seconds.
+                int recoredSample = Mathf.Min((int)(record_time * clip.frequency), clip.samples);
 
                 var snapClip = AudioClip.Create("snapClip", recoredSample, clip.channels, clip.frequency, false);
 

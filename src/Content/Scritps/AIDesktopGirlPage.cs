@@ -173,8 +173,12 @@ public class AIDesktopGirlPage : MonoBehaviour
         GlobalInteraction.Register(GlobalInteractionMessageId.LongTimeWaitInput,OnLongTimeWaitInput);
         GlobalInteraction.Register(GlobalInteractionMessageId.ListenedSomeOneSpeak,OnListenSomeOneSpeak);
         // Entering the page always resets input to chat mode, even when the page was last left in
-        // listener mode.
+        // listener mode; the mode flag and the menu's switch item follow.
         ShowWinTrans();
+        isChatMode = true;
+        var chatLiveSwitch = menuObj.GetComponentInChildren<AIChatLiveSwitch>(true);
+        chatLiveSwitch.desc.text = "对话模式";
+        chatLiveSwitch.icon.sprite = chatLiveSwitch.chat;
         EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType(ChatInputType.AutoAudio);
         EnvInstanceCtrl.Instance._chatRobotDriverIns.StartWaitInput();
         string curChat = ChatInsCtrl.instance.GetCurrentChatContent();

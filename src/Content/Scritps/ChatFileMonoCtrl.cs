@@ -75,6 +75,7 @@ namespace Content.Scritps
                 return;
             }
 
+            curSelect = data;
             data.select.SetActive(true);
         }
 

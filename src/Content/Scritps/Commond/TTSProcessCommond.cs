@@ -32,8 +32,8 @@ namespace Content.Scritps.Commond
         private int speakderId=1;
         /// <summary>
         /// Rules for the pieces: empty ones are skipped; single characters and " \n" are appended
-        /// to the previous piece, or dropped if there is none yet. Text with no marks stays as one
-        /// piece.
+        /// to the previous piece; with none yet, a single character starts one and " \n" is
+        /// dropped. Text with no marks stays as one piece.
         /// </summary>
         private List<string> SplitContent(string arg0)
         {
@@ -48,6 +48,10 @@ namespace Content.Scritps.Commond
                     if (str.Count > 0)
                     {
                         str[str.Count - 1] += tempStr[i];
+                    }
+                    else
+                    {
+                        str.Add(tempStr[i]);
                     }
                 }
                 else if (tempStr[i] == " \n")

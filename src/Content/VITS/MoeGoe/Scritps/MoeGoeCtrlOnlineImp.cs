@@ -70,8 +70,8 @@ namespace Content.VITS.MoeGoe.Scritps
                 speakTxt = "[EN]" + text + "[EN]";
             }
                     
-            // The text is inserted into the query string without escaping.
-            var getUrlContent = string.Format(getUrl, speakTxt, speaker);
+            // The text is escaped for the query string.
+            var getUrlContent = string.Format(getUrl, Uri.EscapeDataString(speakTxt), speaker);
             Debug.LogWarning("start online moegoe!" + getUrlContent);
             CoroutineInstance.Instance.StartCoroutine(GetRequest(filePath, text, token, getUrlContent, resolveVits));
         }

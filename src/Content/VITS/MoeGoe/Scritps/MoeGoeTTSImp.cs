@@ -87,7 +87,7 @@ namespace Content.VITS.MoeGoe.Scritps
                 File.Delete(filePath);
             }
             //trim换行
-            var speakTxt = text.Replace("\n", "");
+            var speakTxt = text.Replace("\r", "").Replace("\n", "");
 
             //判断语音是什么语言
             if (needAddPrefix && !speakTxt.Contains("[ZH]") && !speakTxt.Contains("[JA]") && !speakTxt.Contains("[EN]")) {
@@ -128,7 +128,7 @@ namespace Content.VITS.MoeGoe.Scritps
                 var timoutCount = 0;
                 do {
                     if (isSeeking) {
-                        if (File.Exists(filePath)) {
+                        if (File.Exists(filePath) && IsWritten(filePath)) {
                             isSeeking = false;
                             Debug.LogWarning("save task done:" + filePath);
                             return;
@@ -169,6 +169,20 @@ namespace Content.VITS.MoeGoe.Scritps
                     token = token,
                     success = false
                 });
+            }
+        }
+
+        /// <summary>
+        /// The file exists as soon as the process starts writing it; it is whole once it can be
+        /// opened with no other handle on it.
+        /// </summary>
+        internal static bool IsWritten(string filePath) {
+            try {
+                using (File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) {
+                    return true;
+                }
+            } catch (IOException) {
+                return false;
             }
         }
 

@@ -98,11 +98,11 @@ namespace Content.VITS.MoeGoe.Scritps
             var error = false;
             await Task.Run(() => {
                 var timoutCount = 0;
-                // Polls every 100 ms for about 100 seconds; a file that appears counts as success
-                // even if it is only partly written.
+                // Polls every 100 ms for about 100 seconds; a file counts as success once it is
+                // whole.
                 do {
                     if (isSeeking) {
-                        if (File.Exists(filePath)) {
+                        if (File.Exists(filePath) && MoeGoeTTSImp.IsWritten(filePath)) {
                             isSeeking = false;
                             Debug.LogWarning("save task done:" + filePath);
                             return;

@@ -23,6 +23,15 @@ namespace Tests
             return Path.Combine(dir.FullName, "stubs", "MoeGoe");
         }
 
+        // The settings page's three MoeGoe paths, at the stand-in program.
+        private static void UseMoeGoe()
+        {
+            var moeGoe = MoeGoeDir();
+            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", Path.Combine(moeGoe, "MoeGoe.exe"));
+            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", Path.Combine(moeGoe, "model.pth"));
+            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", Path.Combine(moeGoe, "config.json"));
+        }
+
         private static T Await<T>(Func<T> result, float timeout = 60f) where T : class
         {
             Assert.True(Host.RunUntil(() => result() != null, timeout));
@@ -39,10 +48,7 @@ namespace Tests
         [Fact]
         public void MoeGoeSpeaksTheTextIntoAWavThroughTheShellAndConvertsIt()
         {
-            var moeGoe = MoeGoeDir();
-            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", Path.Combine(moeGoe, "MoeGoe.exe"));
-            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", Path.Combine(moeGoe, "model.pth"));
-            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", Path.Combine(moeGoe, "config.json"));
+            UseMoeGoe();
             var vits = new GameObject("MoeGoeVITS").AddComponent<MoeGoeVITSMono>();
             Assert.True(vits.IsEnvReady());
             Assert.Equal(new[] { "小雪", "Haruka", "Aoi", "Lin" }, vits.GetSpeakders());
@@ -169,10 +175,7 @@ namespace Tests
         [Fact]
         public void ChoosingTheMoeGoeEngineOnTheSettingsPageShowsItsFirstVoice()
         {
-            var moeGoe = MoeGoeDir();
-            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", Path.Combine(moeGoe, "MoeGoe.exe"));
-            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", Path.Combine(moeGoe, "model.pth"));
-            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", Path.Combine(moeGoe, "config.json"));
+            UseMoeGoe();
             StartProgram();
             UIPageCtrl.Instance.OpenSetting("");
             Host.Frame();

@@ -94,6 +94,11 @@ public class AvatarUIPage : MonoBehaviour
         OnToggleSelect(ItemType.Avator);
     }
 
+    void OnDestroy()
+    {
+        ItemPreviewCtrl.toggleSelect -= OnToggleSelect;
+    }
+
     private void OnExitGirlFriend()
     {
         girlFirendMode.SetActive(false);

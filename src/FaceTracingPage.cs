@@ -119,6 +119,7 @@ public class FaceTracingPage : MonoBehaviour
         // The pipeline is made in OnEnable, so this assumes the page was enabled at least once
         // before it is destroyed.
         _pipeline.Dispose();
+        Destroy(_material);
     }
     bool up = true;
     void Update()

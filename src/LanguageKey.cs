@@ -18,6 +18,11 @@ public class LanguageKey : MonoBehaviour
         OnLanguageChange();
     }
 
+    void OnDestroy()
+    {
+        TextManager.onLanguageChange.RemoveListener(OnLanguageChange);
+    }
+
     private void OnLanguageChange()
     {
         // In play mode the key is looked up and shown; in edit mode the current text is taken as

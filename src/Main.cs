@@ -149,9 +149,9 @@ public class Main : MonoBehaviour
         // meanwhile.
         if(type == LogType.Exception && !exception)
         {
-            exception = true;
             exceptionCondition = condition;
             exceptionStackTrace = stackTrace;
+            exception = true;
         }
     }
 }

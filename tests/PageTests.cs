@@ -50,6 +50,12 @@ namespace Tests
             var moved = (content.anchoredPosition - before) * scale;
             Assert.Equal(50f, moved.x, 3);
             Assert.Equal(-20f, moved.y, 3);
+
+            // A position set back is kept within the page's canvas: up to 60 units below its top edge.
+            move.SetContentAnchorPos(new Vector2(10f, 300f));
+            Assert.Equal(new Vector2(10f, 300f), content.anchoredPosition);
+            move.SetContentAnchorPos(new Vector2(10f, 900f));
+            Assert.Equal(UIPageCtrl.Instance.GetComponent<RectTransform>().rect.height * 0.5f - 60f, content.anchoredPosition.y);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using CircleMenu.Utils;
@@ -12,13 +13,20 @@ namespace CircleMenu
 
         /// <summary>
         /// Stops any running fade first so an earlier fade cannot keep changing alpha against the
-        /// new one.
+        /// new one. A hidden root is switched off only after it has faded out.
         /// </summary>
         protected void SetActive(bool value)
         {
-            _root.SetActive(value);
+            if (value)
+                _root.SetActive(true);
             StopAllCoroutines();
-            StartCoroutine(value? Fade.In(_canvasGroup, 1f, 0.5f) : Fade.Out(_canvasGroup, 0f, 0.5f));
+            StartCoroutine(value? Fade.In(_canvasGroup, 1f, 0.5f) : FadeOutAndHide());
+        }
+
+        private IEnumerator FadeOutAndHide()
+        {
+            yield return Fade.Out(_canvasGroup, 0f, 0.5f);
+            _root.SetActive(false);
         }
 
         private void Awake()

@@ -118,13 +118,13 @@ namespace Content.Scritps
       {
         // Converts a screen position into canvas units using the ratio of the root canvas width to
         // the screen width.
-        var menuPos = position * (UIPageCtrl.Instance.GetComponent<RectTransform>().sizeDelta.x / Screen.width);
+        var canvasSize = UIPageCtrl.Instance.GetComponent<RectTransform>().sizeDelta;
+        var menuPos = position * (canvasSize.x / Screen.width);
         float w = a.rect.width;
         float h = a.rect.height;
-        // Clamps the center so the whole menu stays within the screen, mixing canvas-space size
-        // with screen dimensions.
-        menuPos.y = Mathf.Max(Mathf.Min(menuPos.y, Screen.height - h / 2), h / 2);
-        menuPos.x = Mathf.Max(Mathf.Min(menuPos.x, Screen.width - w / 2), w / 2);
+        // Clamps the center so the whole menu stays within the canvas.
+        menuPos.y = Mathf.Max(Mathf.Min(menuPos.y, canvasSize.y - h / 2), h / 2);
+        menuPos.x = Mathf.Max(Mathf.Min(menuPos.x, canvasSize.x - w / 2), w / 2);
         a.pivot = Vector2.one * 0.5f;
         a.anchorMin = Vector2.zero;
         a.anchorMax = Vector2.zero;

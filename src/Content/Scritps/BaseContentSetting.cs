@@ -58,6 +58,11 @@ namespace Content.Scritps
 
         }
 
+        private void OnDestroy()
+        {
+            TextManager.onLanguageChange.RemoveListener(OnLanugeChangeEvent);
+        }
+
         private void InitDropPhysictTyps()
         {
             // Option order must match the PhysicType numeric values, because the dropdown index

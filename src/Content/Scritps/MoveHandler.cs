@@ -16,7 +16,7 @@ namespace Content.Scritps
         public Action<Transform, PointerEventData, bool> OnPointerEnterExit;
         public void OnDrag(PointerEventData eventData)
         {
-            OnMoveCall(transform, eventData);
+            OnMoveCall?.Invoke(transform, eventData);
         }
 
         public void OnPointerEnter(PointerEventData eventData)

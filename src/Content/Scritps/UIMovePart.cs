@@ -113,7 +113,7 @@ namespace Content.Scritps
         public void SetContentAnchorPos(Vector2 anchoredPosition)
         {
             _parentRect.anchoredPosition = anchoredPosition;
-            UIPageCtrl.Instance.CorrectAnchorPos(_parentRect, _parentRect.rect, _parentRect.anchoredPosition);
+            UIPageCtrl.Instance.CorrectAnchorPos(_parentRect, UIPageCtrl.Instance.GetComponent<RectTransform>().rect, _parentRect.anchoredPosition);
         }
 
         public RectTransform GetContent()

@@ -89,9 +89,9 @@ namespace GALROTO.UI
             OnTriggered = (callback =>
             {
                 var name = callback.action.name;
-                // Disabled or Waiting means the action is back at rest, so the entry is dropped
-                // and onUp fires.
-                if (callback.phase == InputActionPhase.Disabled || callback.phase == InputActionPhase.Waiting)
+                // Disabled, Waiting or Canceled (a release) means the action is back at rest, so the
+                // entry is dropped and onUp fires.
+                if (callback.phase == InputActionPhase.Disabled || callback.phase == InputActionPhase.Waiting || callback.phase == InputActionPhase.Canceled)
                 {
                     Remove(name);
                     return;

@@ -197,15 +197,14 @@ namespace Content.Scritps.MediaPipe
             }
             else
             {
-                // l is updated first, and the r line reads that new l. Example: r=0.2, l=0.5 →
-                // l=Lerp(0.2,0.5,0.05)=0.215, then r=Lerp(0.2,0.215,0.05)≈0.201.
+                // When not a wink, l takes the smoothed value and r shares it. Example: r=0.2,
+                // l=0.5 → both Lerp(0.2,0.5,0.05)=0.215.
                 l = diff >= base1 && !notWink && !bothBlink ? l
                     // Smooth the values when not a wink to stabilize them
                     : r > l ? Mathf.Lerp(r, l, .95f) : Mathf.Lerp(r, l, .05f);
 
                 r = diff >= base1 && !notWink && !bothBlink ? r
-                    // Smooth the values when not a wink to stabilize them
-                    : r > l ? Mathf.Lerp(r, l, .95f) : Mathf.Lerp(r, l, .05f);
+                    : l;
             }
 
 

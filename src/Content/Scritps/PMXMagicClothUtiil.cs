@@ -63,8 +63,8 @@ namespace Content.Scritps {
                     }
                     if (selectedIndex < 0) {
                         for (int i = 0; i < keyWords.Length; i++) {
-                            var playlod = rootBones.Find(obj => obj.name.Contains(keyWords[i]));
-                            if (playlod != null) {
+                            var found = rootBones.Find(obj => obj.name.Contains(keyWords[i]));
+                            if (found != null) {
                                 selectedIndex = i;
                                 break;
                             }
@@ -131,13 +131,13 @@ namespace Content.Scritps {
                 if (rigid.AssociatedBoneIndex < 0 || bones.Length <= rigid.AssociatedBoneIndex) {
                     continue;
                 }
-                GameObject transform = bones[rigid.AssociatedBoneIndex].gameObject;
+                GameObject bone = bones[rigid.AssociatedBoneIndex].gameObject;
                 // Use the mapped original bone when one exists, so the collider hangs on that
                 // transform.
-                if (mmdModel.Alt_OriginalBoneDictionary.ContainsKey(transform.transform)) {
-                    transform = mmdModel.Alt_OriginalBoneDictionary[transform.transform].gameObject;
+                if (mmdModel.Alt_OriginalBoneDictionary.ContainsKey(bone.transform)) {
+                    bone = mmdModel.Alt_OriginalBoneDictionary[bone.transform].gameObject;
                 }
-                var temp = transform.GetComponentsInParent<Transform>();
+                var temp = bone.GetComponentsInParent<Transform>();
                 // GetComponentsInParent includes the object itself, so bones in or under a chain
                 // point are excluded.
                 var toCheck = temp.Any(x => except.Contains(x));
@@ -145,13 +145,13 @@ namespace Content.Scritps {
                     continue;
                 }
                 createCollideCount++;
-                Debug.LogWarning("add collider:"+transform.name);
+                Debug.LogWarning("add collider:"+bone.name);
                 GameObject gameObject = new GameObject(ColliderNameHead + rigid.Name);
-                gameObject.transform.parent = transform.transform;
+                gameObject.transform.parent = bone.transform;
                 // Rigid positions are model-space; subtracting the bone's offset from the root
                 // turns them into a local offset, ignoring the parent's rotation and scale.
                 // Example: rigid (0,1.5,0), bone at (0,1.2,0) from root gives local (0,0.3,0).
-                Vector3 dis = transform.transform.position - root.position;
+                Vector3 dis = bone.transform.position - root.position;
                 gameObject.transform.localPosition = rigid.Position - dis;
                 gameObject.transform.localRotation = Quaternion.Euler(rigid.Rotation);
                 ColliderComponent tmpComponent = null;

@@ -117,17 +117,17 @@ namespace Content.Scritps
           springBone.m_center = bones[1];
           springBone.m_comment = "";
           springBone.m_gravityDir = Vector3.down;
-          List<VRMSpringBoneColliderGroup> daWei = new List<VRMSpringBoneColliderGroup>();
+          List<VRMSpringBoneColliderGroup> colliderGroups = new List<VRMSpringBoneColliderGroup>();
           // Every chain receives every collider group regardless of its collision group; the
           // per-group array only serves as a container here.
           for (int i = 0; i < createCollide.Length; i++)
           {
             if (createCollide[i] != null)
             {
-              daWei.AddRange(createCollide[i]);
+              colliderGroups.AddRange(createCollide[i]);
             }
           }
-          springBone.ColliderGroups = daWei.ToArray();
+          springBone.ColliderGroups = colliderGroups.ToArray();
           var rootTransforms = new List<Transform>();
           foreach (var childPoint in item.childPoints)
           {
@@ -149,11 +149,11 @@ namespace Content.Scritps
           {
             for (int i = 0; i < keyWords.Length; i++)
             {
-              var r0 = rootTransforms.Find((obj) =>
+              var found = rootTransforms.Find((obj) =>
               {
                 return obj.name.Contains(keyWords[i]);
               });
-              if (r0 != null)
+              if (found != null)
               {
                 keyLev = i;
                 break;

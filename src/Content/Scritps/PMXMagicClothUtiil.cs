@@ -321,7 +321,7 @@ namespace Content.Scritps {
             jointFromBone.PhysicMaterial_Friction = jointFromBoneRigidBodyData.Friction;
             jointFromBone.colliderGroup = jointFromBoneRigidBodyData.CollisionGroup;
             // Stored as a binary string, e.g. mask 5 becomes "101"; leading zeros are dropped.
-            jointFromBone.colliderMask = Convert.ToString((int)jointFromBoneRigidBodyData.CollisionMask, 2);
+            jointFromBone.colliderMask = Convert.ToString(jointFromBoneRigidBodyData.CollisionMask, 2);
             return jointFromBone;
         }
 

@@ -21,12 +21,12 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 return;
             }
 
-            UnityVMDEmotionPlayer _ = root.GetComponent<UnityVMDEmotionPlayer>();
+            UnityVMDEmotionPlayer player = root.GetComponent<UnityVMDEmotionPlayer>();
             // Stop is only called once a VMD has been loaded; with no reader there is nothing to
             // stop.
-            if (_.vmdReader != null)
+            if (player.vmdReader != null)
             {
-                _.Stop();
+                player.Stop();
             }
 
             // Stopping the player leaves the last frame's morphs in place, so every blend shape on
@@ -49,10 +49,10 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 return;
             }
 
-            UnityVMDEmotionPlayer _ = root.GetComponent<UnityVMDEmotionPlayer>();
-            if (_.vmdReader != null)
+            UnityVMDEmotionPlayer player = root.GetComponent<UnityVMDEmotionPlayer>();
+            if (player.vmdReader != null)
             {
-                _.Stop();
+                player.Stop();
             }
 
             // ExitPlay clears the face the same way Destroy and ResetState do, so leaving playback
@@ -83,10 +83,10 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 return;
             }
 
-            UnityVMDEmotionPlayer _ = GetDependency().GetResObject().GetComponent<UnityVMDEmotionPlayer>();
-            if (_.vmdReader != null)
+            UnityVMDEmotionPlayer player = GetDependency().GetResObject().GetComponent<UnityVMDEmotionPlayer>();
+            if (player.vmdReader != null)
             {
-                _.Play();
+                player.Play();
             }
         }
 
@@ -104,10 +104,10 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 return;
             }
 
-            UnityVMDEmotionPlayer _ = GetDependency().GetResObject().GetComponent<UnityVMDEmotionPlayer>();
-            if (_.vmdReader != null)
+            UnityVMDEmotionPlayer player = GetDependency().GetResObject().GetComponent<UnityVMDEmotionPlayer>();
+            if (player.vmdReader != null)
             {
-                _.Pause();
+                player.Pause();
             }
         }
 

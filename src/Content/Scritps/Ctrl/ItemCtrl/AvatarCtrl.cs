@@ -73,9 +73,9 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                 newObj = Object.Instantiate(source);
                 newObj.SetActive(true);
 
-                var crossAnimPlayerDriver = newObj.gameObject.AddComponent<VRMLogicInstance>();
-                crossAnimPlayerDriver.Init();
-                crossAnimPlayerDriver.gameObject.AddComponent<CrossAnimPlayerDriver>();
+                var vrmLogicInstance = newObj.gameObject.AddComponent<VRMLogicInstance>();
+                vrmLogicInstance.Init();
+                vrmLogicInstance.gameObject.AddComponent<CrossAnimPlayerDriver>();
 
                 Util.SetLayerRecursively(newObj, LayerMask.NameToLayer("Avatar"));
                 GlobalResManager.Instance.RegisterPoolSource(resItem.resUrl, newObj);
@@ -213,9 +213,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
         /// </summary>
         private async Task<GameObject> LoadFile(string filePath, byte[] datas, ResItem resItem)
         {
-            GameObject newObj = null;
-            var go = await GlobalResManager.Instance.LoadFile(filePath, datas);
-            newObj = go;
+            GameObject newObj = await GlobalResManager.Instance.LoadFile(filePath, datas);
             //加载图标
             GlobalResManager.Instance.TryGetTexture2D(resItem.fullHeadResUrl, resItem.isInner,
                 delegate(Texture2D texture2D)

@@ -152,9 +152,7 @@ namespace Content.Scritps
 
         private async Task<GameObject> LoadScenePMX(string file)
         {
-            GameObject gameObject = (await LogicPMXModelLoader.LoadPMXModel(file, false)).gameObject;
-
-            return gameObject;
+            return (await LogicPMXModelLoader.LoadPMXModel(file, false)).gameObject;
         }
 
 
@@ -241,7 +239,7 @@ namespace Content.Scritps
             }
             
             Texture2D texture;
-            var fileInfo = await File.ReadAllBytesAsync(fullHeadRes);
+            var bytes = await File.ReadAllBytesAsync(fullHeadRes);
             
             // Checked again after the await: another call may have cached the same path while the
             // read was pending, and Add would throw on the duplicate key.
@@ -256,7 +254,7 @@ namespace Content.Scritps
                 // afterwards.
                 var tmp = new Texture2D(2, 2);
                 tmp.name = Path.GetFileName(fullHeadRes);
-                tmp.LoadImage(fileInfo);
+                tmp.LoadImage(bytes);
                 tmp.Apply(false, true);
                 texture = tmp;
                 Debug.LogWarning("add icon:" + fullHeadRes);

@@ -59,9 +59,9 @@ public class ImportFromLocalCtrl : MonoBehaviour
             var item = Instantiate(wifiFileItem);
             item.gameObject.SetActive(true);
             item.Init(zipDirs[i]);
-            var transform1 = item.transform;
-            transform1.SetParent(gridLayoutGroup.transform);
-            transform1.ResetTrans();
+            var trans = item.transform;
+            trans.SetParent(gridLayoutGroup.transform);
+            trans.ResetTrans();
             item.onAddAction += OnImportAddFile;
             item.onDeleteAction += OnDeleteFile;
             _cacheItems.Add(item.gameObject);
@@ -82,9 +82,9 @@ public class ImportFromLocalCtrl : MonoBehaviour
 
     private void DoDestroyFiles()
     {
-        foreach (var transform1 in _cacheItems)
+        foreach (var item in _cacheItems)
         {
-            Destroy(transform1);
+            Destroy(item);
         }
 
         _cacheItems.Clear();

@@ -129,9 +129,9 @@ public class ItemPreviewCtrl : MonoBehaviour
 
     private ItemPreview FindItemByRes(ResItem resItem)
     {
-        foreach (var transform1 in _cacheItems)
+        foreach (var go in _cacheItems)
         {
-            var comp = transform1.GetComponent<ItemPreview>();
+            var comp = go.GetComponent<ItemPreview>();
             if (comp.resItem == resItem)
             {
                 return comp;
@@ -216,9 +216,9 @@ public class ItemPreviewCtrl : MonoBehaviour
 
     private void DestroyItems()
     {
-        foreach (var transform1 in _cacheItems)
+        foreach (var go in _cacheItems)
         {
-            Destroy(transform1);
+            Destroy(go);
         }
 
         _cacheItems.Clear();

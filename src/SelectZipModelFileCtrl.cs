@@ -123,7 +123,7 @@ public class SelectZipModelFileCtrl : MonoBehaviour
     {
         Content.Scritps.UIPageCtrl.Instance.HidePage("SelectZipModelPage");
 
-        ResItem camera = null; ;
+        ResItem resItem = null; ;
         // This local shadows the field and is overwritten per file, so each file is imported by
         // its own extension rather than the page's type.
         var itemType = this.itemType;
@@ -136,10 +136,10 @@ public class SelectZipModelFileCtrl : MonoBehaviour
             // ItemType.Count marks a file whose type is not recognised; such files are skipped.
             if (itemType != ItemType.Count)
             {
-                camera = Content.Scritps.ResItemDataManager.Instance.SaveResItem(filePath, itemType);
+                resItem = Content.Scritps.ResItemDataManager.Instance.SaveResItem(filePath, itemType);
                 // One entry per type: when several files share a type, the last one saved wins the
                 // import, though all are saved.
-                dict[itemType] = camera;
+                dict[itemType] = resItem;
             }
         }
 
@@ -164,14 +164,14 @@ public class SelectZipModelFileCtrl : MonoBehaviour
         DoLoadFiles(zipDir);
     }
 
-    private string GetAllFileByItem(ItemType itemType1)
+    private string GetAllFileByItem(ItemType type)
     {
         return "导入所有资源";
     }
 
-    private string GetSelectFileByItem(ItemType itemType1)
+    private string GetSelectFileByItem(ItemType type)
     {
-        switch (itemType1)
+        switch (type)
         {
             case ItemType.Avator:
                 return "Select A Avatar";

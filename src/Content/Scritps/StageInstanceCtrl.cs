@@ -129,7 +129,7 @@ namespace Content.Scritps
         /// </summary>
         public int GetCurrentTime()
         {
-            var time1 = EnvInstanceCtrl.Instance.GetCamera().GetCurrentPlayTimeFrame();
+            var cameraTime = EnvInstanceCtrl.Instance.GetCamera().GetCurrentPlayTimeFrame();
             
             // Starts at 0, so with no avatars a negative camera frame is reported as 0.
             var max = 0;
@@ -144,7 +144,7 @@ namespace Content.Scritps
 
             // The larger of the camera frame and the latest avatar time; e.g. camera 120, avatars
             // 90 and 150 gives 150.
-            return time1 > max ? time1 : max;
+            return cameraTime > max ? cameraTime : max;
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Content.Scritps
         /// </summary>
         public int GetVideoTime()
         {
-            var time1 = EnvInstanceCtrl.Instance.GetCamera().GetResTimeFrame();
+            var cameraTime = EnvInstanceCtrl.Instance.GetCamera().GetResTimeFrame();
             
             var max = 0;
             foreach (var sceneAvatarCtrl in TeamInstanceCtrl.Instance.GetSceneAvatarCtrls())
@@ -166,7 +166,7 @@ namespace Content.Scritps
 
             // The longest resource sets the total length; e.g. camera 300, avatars 240 and 360
             // gives 360.
-            return time1 > max ? time1 : max;
+            return cameraTime > max ? cameraTime : max;
         }
     }
 }

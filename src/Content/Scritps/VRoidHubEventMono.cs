@@ -16,11 +16,11 @@ namespace Content.Scritps
         /// The downloaded model is handed to the file import as an .olvrm file named by its id, and
         /// the id is registered with its model data.
         /// </summary>
-        public override void OnModelDataLoaded(CharacterModel modelId, byte[] bytes)
+        public override void OnModelDataLoaded(CharacterModel characterModel, byte[] bytes)
         {
             UIPageCtrl.Instance.HideImportPage();
-            var file = new OpenedFile($"{modelId.id}.olvrm",bytes);
-            GlobalResManager.Instance.RegisterVRoidName2WebURL(modelId.id, modelId);
+            var file = new OpenedFile($"{characterModel.id}.olvrm",bytes);
+            GlobalResManager.Instance.RegisterVRoidName2WebURL(characterModel.id, characterModel);
             NFSOFileXProcess.PushOpenedFile(file, ItemType.Avator);
         }
 

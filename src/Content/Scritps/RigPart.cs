@@ -266,9 +266,9 @@ namespace Content.Scritps {
                 chestInteraction.transform.position = chest.position;
 
 
-            var powerChest = GetComponentInParent<Animator>().GetBoneTransform(HumanBodyBones.UpperChest);
-            if(powerChest != null)
-                upperChestInteraction.transform.position = powerChest.position;
+            var upperChest = GetComponentInParent<Animator>().GetBoneTransform(HumanBodyBones.UpperChest);
+            if(upperChest != null)
+                upperChestInteraction.transform.position = upperChest.position;
         }
 
         /// <summary>

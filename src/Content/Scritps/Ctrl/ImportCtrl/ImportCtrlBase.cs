@@ -31,11 +31,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
                 // Unpacking runs off the main thread so large archives do not freeze the frame
                 // loop. ProcessRequest must not touch Unity objects directly.
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {
@@ -112,11 +112,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             {
                 string dir = ResItemDataManager.Instance.GetSaveTargetDir(file.Name, itemType);
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {
@@ -199,11 +199,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             {
                 string dir = ResItemDataManager.Instance.GetSaveTargetDir(file.Name, itemType);
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {
@@ -258,11 +258,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             {
                 string dir = ResItemDataManager.Instance.GetSaveTargetDir(file.Name, itemType);
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {
@@ -384,8 +384,8 @@ namespace Content.Scritps.Ctrl.ImportCtrl
         {
             // Throws if the built-in config asset for this type is missing. Every type needs an
             // InnerConfig/<configName> text asset.
-            JToken jToken = JToken.Parse(Resources.Load <TextAsset>("InnerConfig" + "/" + configName).text);
-            InnerMap = jToken.ToObject<MapSchema>();
+            JToken innerToken = JToken.Parse(Resources.Load <TextAsset>("InnerConfig" + "/" + configName).text);
+            InnerMap = innerToken.ToObject<MapSchema>();
             if (!Directory.Exists(DictDataManager.PersisConfigDirPath))
             {
                 Directory.CreateDirectory(DictDataManager.PersisConfigDirPath);
@@ -395,8 +395,8 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             // with a separator. With no saved file, LocalMap stays as an empty new MapSchema.
             if (File.Exists(DictDataManager.PersisConfigDirPath + configName))
             {
-                JToken jToken2 = JToken.Parse(File.ReadAllText(DictDataManager.PersisConfigDirPath + configName));
-                LocalMap = jToken2.ToObject<MapSchema>();
+                JToken localToken = JToken.Parse(File.ReadAllText(DictDataManager.PersisConfigDirPath + configName));
+                LocalMap = localToken.ToObject<MapSchema>();
             }
 
             // Built-in items are added first, so the merged list starts with them and lookups
@@ -622,11 +622,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             {
                 string dir = ResItemDataManager.Instance.GetSaveTargetDir(file.Name, itemType);
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {
@@ -682,11 +682,11 @@ namespace Content.Scritps.Ctrl.ImportCtrl
             {
                 string dir = ResItemDataManager.Instance.GetSaveTargetDir(file.Name, itemType);
                 UIPageCtrl.Instance.ShowLoading("unzipping...");
-                var tt = new Thread(o =>
+                var thread = new Thread(o =>
                 {
                     ProcessRequest(file, dir);
                 });
-                tt.Start();
+                thread.Start();
             }
             else
             {

@@ -38,14 +38,14 @@ namespace Content.Scritps
         }
 
         // 保存了原始的资源
-        public ResItem SaveResItem(string fileName, byte[] arg2Data, ItemType itemType)
+        public ResItem SaveResItem(string fileName, byte[] datas, ItemType itemType)
         {
             ResItem resItem = new ResItem();
             resItem.name = System.IO.Path.GetFileNameWithoutExtension(fileName);
             resItem.isInner = false;
             string saveName = GetSaveTargetDir(fileName, itemType) + "/" + fileName;
 
-            File.WriteAllBytes(saveName, arg2Data);
+            File.WriteAllBytes(saveName, datas);
             resItem.resUrl = System.IO.Path.GetRelativePath(Application.persistentDataPath, saveName);
             // The head image path appends to the whole resUrl, keeping the extension, e.g.
             // "a/a.vrm_head.png".

@@ -56,7 +56,7 @@ public static class AudioClipExtensions {
             writer.Write("RIFF".ToCharArray());
             // The real size is unknown until the samples are written, so this placeholder is
             // overwritten at offset 4 once writing is done.
-            writer.Write((int)0);          //  トータルファイルサイズ（後で更新する）
+            writer.Write(0);               //  トータルファイルサイズ（後で更新する）
             writer.Write("WAVE".ToCharArray());
 
             //  fmt チャンク
@@ -73,7 +73,7 @@ public static class AudioClipExtensions {
 
             //  dataチャンク
             writer.Write("data".ToCharArray());
-            writer.Write((int)0);         //  波形データのバイト数（後で更新する）
+            writer.Write(0);              //  波形データのバイト数（後で更新する）
                                           //  波形データ
             var result = new short[samples.Length];                //  -32768～32768に変換後
             var result_bytes = new byte[samples.Length * 2];        //  バイト列化

@@ -169,7 +169,7 @@ public class ChatContentCtrl : MonoBehaviour
             ChangeToKeyPad(curKeyPad);
             // Leaving hands-free restores whichever of typed or push-to-talk was active before,
             // because curKeyPad is not changed while hands-free is on.
-            EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType((ChatInputType)(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio));
+            EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio);
         }
     }
 
@@ -291,7 +291,7 @@ public class ChatContentCtrl : MonoBehaviour
     private void OnchangeInputBtn(GameObject obj)
     {
         ChangeToKeyPad(!curKeyPad);
-        EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType((ChatInputType)(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio));
+        EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio);
     }
     #endregion
 

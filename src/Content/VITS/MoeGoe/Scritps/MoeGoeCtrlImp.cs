@@ -12,9 +12,9 @@ namespace Content.VITS.MoeGoe.Scritps
         void SaveAudio(string filePath, string text, int speaker, long token, Action<VITSResponse> resolveVits);
         void ConvertAudio(string filePath, string sourceFile, int speaker, long token, Action<VITSResponse> resolveVits);
         List<string> GetSpeakers();
-        void SetModelPath(string arg2FullName);
-        void SetConfigPath(string arg2FullName);
-        void SetEXEPath(string arg2FullName);
+        void SetModelPath(string path);
+        void SetConfigPath(string path);
+        void SetEXEPath(string path);
         string GetModelPath();
         string GetConfigPath();
         string GetEXEPath();

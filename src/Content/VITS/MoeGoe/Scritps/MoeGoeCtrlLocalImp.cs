@@ -60,18 +60,18 @@ namespace Content.VITS.MoeGoe.Scritps
             return _speakers;
         }
 
-        public void SetModelPath(string arg2FullName) {
-            model = arg2FullName;
+        public void SetModelPath(string path) {
+            model = path;
             CheckModel();
         }
 
-        public void SetConfigPath(string arg2FullName) {
-            config = arg2FullName;
+        public void SetConfigPath(string path) {
+            config = path;
             CheckModel();
         }
 
-        public void SetEXEPath(string arg2FullName) {
-            exe = arg2FullName;
+        public void SetEXEPath(string path) {
+            exe = path;
             CheckModel();
         }
 

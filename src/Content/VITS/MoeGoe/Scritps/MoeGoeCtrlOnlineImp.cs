@@ -134,15 +134,15 @@ namespace Content.VITS.MoeGoe.Scritps
             return _speakers;
         }
 
-        public void SetModelPath(string arg2FullName) {
+        public void SetModelPath(string path) {
             CheckModel();
         }
 
-        public void SetConfigPath(string arg2FullName) {
+        public void SetConfigPath(string path) {
             CheckModel();
         }
 
-        public void SetEXEPath(string arg2FullName) {
+        public void SetEXEPath(string path) {
             CheckModel();
         }
 

@@ -92,19 +92,19 @@ namespace Content.VITS.MoeGoe.Scritps
         /// The PlayerPrefs value is saved before the implementation is updated, so it persists even
         /// if the update fails.
         /// </summary>
-        public void SetModelPath(string arg2FullName) {
-            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", arg2FullName);
-            _moeGoeCtrlLocalImp.SetModelPath(arg2FullName);
+        public void SetModelPath(string path) {
+            PlayerPrefs.SetString("AI_AUDIO_Engine_MODEL", path);
+            _moeGoeCtrlLocalImp.SetModelPath(path);
         }
 
-        public void SetConfigPath(string arg2FullName) {
-            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", arg2FullName);
-            _moeGoeCtrlLocalImp.SetConfigPath(arg2FullName);
+        public void SetConfigPath(string path) {
+            PlayerPrefs.SetString("AI_AUDIO_Engine_CONFIG", path);
+            _moeGoeCtrlLocalImp.SetConfigPath(path);
         }
 
-        public void SetEXEPath(string arg2FullName) {
-            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", arg2FullName);
-            _moeGoeCtrlLocalImp.SetEXEPath(arg2FullName);
+        public void SetEXEPath(string path) {
+            PlayerPrefs.SetString("AI_AUDIO_Engine_EXE", path);
+            _moeGoeCtrlLocalImp.SetEXEPath(path);
         }
 
         public string GetModelPath() => _moeGoeCtrlLocalImp.GetModelPath() ;

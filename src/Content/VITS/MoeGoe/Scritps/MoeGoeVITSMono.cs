@@ -131,8 +131,8 @@ namespace Content.VITS.MoeGoe.Scritps
         /// This throws a NullReferenceException with the online implementation, because its
         /// GetMoeGoeTTSImp returns null.
         /// </summary>
-        public void UpdateLENGTHSCALE(decimal toDecimal, decimal toDecimal1, decimal toDecimal2) {
-            _moeGoeCtrlLocalImp.GetMoeGoeTTSImp().UpdateLENGTHSCALE(toDecimal, toDecimal1, toDecimal2);
+        public void UpdateLENGTHSCALE(decimal lengthScale, decimal noiseScale, decimal noiseScaleW) {
+            _moeGoeCtrlLocalImp.GetMoeGoeTTSImp().UpdateLENGTHSCALE(lengthScale, noiseScale, noiseScaleW);
         }
     }
 }

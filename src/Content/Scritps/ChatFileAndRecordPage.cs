@@ -96,8 +96,8 @@ namespace Content.Scritps
         private void OnnewChatPromptSetCtrl(string obj)
         {
            EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation.ResetChat(obj);
-            List<Message> gist = EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation.GetChatMessage();
-            _ChatRecordContent.LoadChatRecords(gist);
+            List<Message> messages = EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation.GetChatMessage();
+            _ChatRecordContent.LoadChatRecords(messages);
         }
 
         private void OnopenNewPrompt(GameObject obj)

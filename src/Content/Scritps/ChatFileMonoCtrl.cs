@@ -51,12 +51,12 @@ namespace Content.Scritps
                 return;
             }
 
-            foreach (var i in files)
+            foreach (var file in files)
             {
                 var obj = Instantiate(ChatFileItemPrefab, content.transform, true);
                 // Items are keyed by the file name without ".json", the same form that
                 // ChatLocalDataCtrl expects.
-                obj.Init(Path.GetFileNameWithoutExtension(i));
+                obj.Init(Path.GetFileNameWithoutExtension(file));
                 obj.OnClick = OnSelectFile;
                 obj.OnSaveClick = OnOnSaveClick;
                 obj.gameObject.SetActive(true);
@@ -104,9 +104,9 @@ namespace Content.Scritps
 
         public void ClearUI()
         {
-            foreach (var VARIABLE in ChatFileItems)
+            foreach (var item in ChatFileItems)
             {
-                Destroy(VARIABLE.gameObject);
+                Destroy(item.gameObject);
             }
 
             ChatFileItems.Clear();

@@ -63,11 +63,11 @@ namespace Content.Scritps
 
         public static void MoveChatFileName(string source, string target)
         {
-            var path1 = ChatVDir + source + ".json";
-            var path2 = ChatVDir + target + ".json";
+            var sourcePath = ChatVDir + source + ".json";
+            var targetPath = ChatVDir + target + ".json";
             // File.Move throws if the target name already exists or the source is missing;
             // ContainChat can be used to check first.
-            File.Move(path1, path2);
+            File.Move(sourcePath, targetPath);
         }
 
         public static bool ContainChat(string chatName)

@@ -75,9 +75,9 @@ namespace Content.Scritps
             messag.text += s;
         }
 
-        public void SetMessage(string toString)
+        public void SetMessage(string text)
         {
-            messag.text = toString;
+            messag.text = text;
         }
     }
 }

@@ -308,9 +308,9 @@ public class AIDesktopGirlPage : MonoBehaviour
         forwardDir.Normalize();
         // A double cross with the up axis projects the camera direction onto the avatar's
         // horizontal plane, so it faces the camera without tilting.
-        var quPos = Vector3.Cross(Vector3.Cross(avatarRoot.transform.up, forwardDir), avatarRoot.transform.up);
+        var faceDir = Vector3.Cross(Vector3.Cross(avatarRoot.transform.up, forwardDir), avatarRoot.transform.up);
 
-        avatarRoot.transform.forward = quPos;
+        avatarRoot.transform.forward = faceDir;
 
     }
 
@@ -365,12 +365,11 @@ public class AIDesktopGirlPage : MonoBehaviour
            
            
            Animator animator = main.GetComponent<Animator>();
-           HumanBodyBones humanBodyBones = HumanBodyBones.Head;
-           Transform transform = animator.GetBoneTransform(humanBodyBones);
-           Vector3 wordPos = mainCamera.WorldToScreenPoint(transform.transform.position);
+           Transform head = animator.GetBoneTransform(HumanBodyBones.Head);
+           Vector3 screenPos = mainCamera.WorldToScreenPoint(head.transform.position);
            var simpleChat=UIPageCtrl.Instance.ShowPage("AISimpleChatCtrlPage", UIPageCtrl.Instance.transform,false);
            UIPageCtrl.Instance.SetContentScreenPos(
-               simpleChat.GetComponentInChildren<UIMovePart>().GetContent(), wordPos,true);
+               simpleChat.GetComponentInChildren<UIMovePart>().GetContent(), screenPos,true);
            simpleChat.GetComponentInChildren<SimpleChatContent>().chatContent.text = desc;
 
        }

@@ -104,16 +104,16 @@ public class ChatGPTVITSSetting : MonoBehaviour
     /// Replaces the options of the dropdown with the given names; a null list leaves the dropdown
     /// empty.
     /// </summary>
-    void InputDropDown(TMP_Dropdown aGirlSpeakders, List<string> getSpeakders)
+    void InputDropDown(TMP_Dropdown dropdown, List<string> speakers)
     {
-        aGirlSpeakders.options.Clear();
-        if (getSpeakders == null) return;
-        TMP_Dropdown.OptionData[] o = new TMP_Dropdown.OptionData[getSpeakders.Count];
-        for (int i = 0; i < getSpeakders.Count; i++)
+        dropdown.options.Clear();
+        if (speakers == null) return;
+        TMP_Dropdown.OptionData[] options = new TMP_Dropdown.OptionData[speakers.Count];
+        for (int i = 0; i < speakers.Count; i++)
         {
-            o[i] = new TMP_Dropdown.OptionData(getSpeakders[i]);
+            options[i] = new TMP_Dropdown.OptionData(speakers[i]);
         }
-        aGirlSpeakders.options.AddRange(o);
+        dropdown.options.AddRange(options);
     }
 
     private void OnaudioAvatar(int arg0)

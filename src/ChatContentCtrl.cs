@@ -295,14 +295,14 @@ public class ChatContentCtrl : MonoBehaviour
     }
     #endregion
 
-    public void SetAvatarName(string zhujueName)
+    public void SetAvatarName(string avatarName)
     {
         List<string> speakders = TTSCtrl.GetSpeakders();
         if (speakders == null)
             return;
         // The index matches the dropdown only because both use the same TTSCtrl.GetSpeakders
         // order. A name that is not in the list changes nothing.
-        int index = speakders.IndexOf(zhujueName);
+        int index = speakders.IndexOf(avatarName);
         if (index >= 0)
         {
             // Assigning value raises onValueChanged, which already calls SetSpeaker with this

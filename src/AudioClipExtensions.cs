@@ -28,7 +28,7 @@ public static class AudioClipExtensions {
         // Unity API. Only the file writing runs on the worker.
         clip.GetData(samples, 0);
         await Task.Run(() => {
-            SaveAsWav0(filePath, clip_channels, clip_frequency, samples);
+            WriteWav(filePath, clip_channels, clip_frequency, samples);
         });
     }
     /// <summary>
@@ -47,9 +47,9 @@ public static class AudioClipExtensions {
         var samples_length = clip.samples;
         var samples = new float[samples_length * clip_channels];
         clip.GetData(samples, 0);
-        SaveAsWav0(filePath, clip_channels, clip_frequency, samples);
+        WriteWav(filePath, clip_channels, clip_frequency, samples);
     }
-    private static void SaveAsWav0(string filePath, short clip_channels, int clip_frequency, float[] samples) {
+    private static void WriteWav(string filePath, short clip_channels, int clip_frequency, float[] samples) {
         using (FileStream file = new FileStream(filePath, System.IO.FileMode.Create))
         using (BinaryWriter writer = new BinaryWriter(file)) {
             //  RIFFヘッダ

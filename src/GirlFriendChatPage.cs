@@ -139,10 +139,10 @@ public class GirlFriendChatPage : MonoBehaviour
         // would store it under the new file.
         ChatInsCtrl.instance.SaveCurChatPath(EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation
             .GetCurrentChatContent());
-        AsyncNewChat();
+        NewChat();
     }
 
-    private void AsyncNewChat()
+    private void NewChat()
     {
         ChatInsCtrl.instance.NewChatFile();
 
@@ -171,7 +171,7 @@ public class GirlFriendChatPage : MonoBehaviour
         // to the file being left.
         ChatInsCtrl.instance.SaveCurChatPath(EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation
             .GetCurrentChatContent());
-        AsyncSelectChat(chatFile);
+        SelectChat(chatFile);
         // The record panel is only refreshed while visible; when hidden it reloads on its next
         // opening.
         if (_ChatRecordContent.gameObject.activeInHierarchy)
@@ -181,7 +181,7 @@ public class GirlFriendChatPage : MonoBehaviour
         }
     }
 
-    private void AsyncSelectChat(string chatFile)
+    private void SelectChat(string chatFile)
     {
         var curChatContent = ChatInsCtrl.instance.ChangeChatFile(chatFile);
         EnvInstanceCtrl.Instance._chatRobotDriverIns._chatGptConversation.RestoreChat(curChatContent);

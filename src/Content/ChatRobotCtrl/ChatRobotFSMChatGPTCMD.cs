@@ -38,7 +38,7 @@ namespace Content.ChatRobotCtrl
             TTSProcessManager.Ins.AddCommond(audioTTS);
             
             // Sent whether or not the command was remembered.
-            GlobalInteraction.Invoke(GlobalInteractionMessageId.SendTextToChatGPT, (string) enterParam.param);
+            GlobalInteraction.Invoke(GlobalInteractionMessageId.SendTextToChatGPT, enterParam.param);
         }
 
         protected override void Tick(float delta)

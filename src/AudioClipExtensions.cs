@@ -28,7 +28,7 @@ public static class AudioClipExtensions {
         // Unity API. Only the file writing runs on the worker.
         clip.GetData(samples, 0);
         await Task.Run(() => {
-            SaveAsWav0(filePath, clip_channels, clip_frequency, samples);
+            WriteWav(filePath, clip_channels, clip_frequency, samples);
         });
     }
     /// <summary>
@@ -47,16 +47,16 @@ public static class AudioClipExtensions {
         var samples_length = clip.samples;
         var samples = new float[samples_length * clip_channels];
         clip.GetData(samples, 0);
-        SaveAsWav0(filePath, clip_channels, clip_frequency, samples);
+        WriteWav(filePath, clip_channels, clip_frequency, samples);
     }
-    private static void SaveAsWav0(string filePath, short clip_channels, int clip_frequency, float[] samples) {
+    private static void WriteWav(string filePath, short clip_channels, int clip_frequency, float[] samples) {
         using (FileStream file = new FileStream(filePath, System.IO.FileMode.Create))
         using (BinaryWriter writer = new BinaryWriter(file)) {
             //  RIFFヘッダ
             writer.Write("RIFF".ToCharArray());
             // The real size is unknown until the samples are written, so this placeholder is
             // overwritten at offset 4 once writing is done.
-            writer.Write((int)0);          //  トータルファイルサイズ（後で更新する）
+            writer.Write(0);               //  トータルファイルサイズ（後で更新する）
             writer.Write("WAVE".ToCharArray());
 
             //  fmt チャンク
@@ -73,7 +73,7 @@ public static class AudioClipExtensions {
 
             //  dataチャンク
             writer.Write("data".ToCharArray());
-            writer.Write((int)0);         //  波形データのバイト数（後で更新する）
+            writer.Write(0);              //  波形データのバイト数（後で更新する）
                                           //  波形データ
             var result = new short[samples.Length];                //  -32768～32768に変換後
             var result_bytes = new byte[samples.Length * 2];        //  バイト列化

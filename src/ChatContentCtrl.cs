@@ -169,7 +169,7 @@ public class ChatContentCtrl : MonoBehaviour
             ChangeToKeyPad(curKeyPad);
             // Leaving hands-free restores whichever of typed or push-to-talk was active before,
             // because curKeyPad is not changed while hands-free is on.
-            EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType((ChatInputType)(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio));
+            EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio);
         }
     }
 
@@ -291,18 +291,18 @@ public class ChatContentCtrl : MonoBehaviour
     private void OnchangeInputBtn(GameObject obj)
     {
         ChangeToKeyPad(!curKeyPad);
-        EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType((ChatInputType)(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio));
+        EnvInstanceCtrl.Instance._chatRobotDriverIns.SetInputType(curKeyPad == true ? ChatInputType.KeyPad : ChatInputType.ManualAudio);
     }
     #endregion
 
-    public void SetAvatarName(string zhujueName)
+    public void SetAvatarName(string avatarName)
     {
         List<string> speakders = TTSCtrl.GetSpeakders();
         if (speakders == null)
             return;
         // The index matches the dropdown only because both use the same TTSCtrl.GetSpeakders
         // order. A name that is not in the list changes nothing.
-        int index = speakders.IndexOf(zhujueName);
+        int index = speakders.IndexOf(avatarName);
         if (index >= 0)
         {
             // Assigning value raises onValueChanged, which already calls SetSpeaker with this

@@ -432,9 +432,8 @@ public class AvatarUIPage : MonoBehaviour
     }
 
 
-    void ONSelectSceneAvatar(SceneAvatarData obj)
+    void ONSelectSceneAvatar(SceneAvatarData sceneAvatarData)
     {
-        var sceneAvatarData = obj;
         avatar.text = sceneAvatarData.avatar.name;
         emotion.text = sceneAvatarData.emotion.name;
         pose.text = sceneAvatarData.pose.name;
@@ -514,8 +513,7 @@ public class AvatarUIPage : MonoBehaviour
     /// </summary>
     private void OnImportClick(GameObject obj)
     {
-        var tg = toggleGroup;
-        string toggleName = tg.GetFirstActiveToggle().name;
+        string toggleName = toggleGroup.GetFirstActiveToggle().name;
         if (Enum.TryParse(toggleName, out ItemType itemType))
         {
             UIPageCtrl.Instance.ShowImportPage(itemType);

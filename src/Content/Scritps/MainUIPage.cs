@@ -141,29 +141,24 @@ namespace Content.Scritps
         {
          
         
-            GameObject myButton = importAvatar;
-            MILAREL.UI.UGUIEventListener.Get(myButton).onClick = OnImportAvatarClick;
+            MILAREL.UI.UGUIEventListener.Get(importAvatar).onClick = OnImportAvatarClick;
 
-            GameObject rePlay = this.rePlay;
             MILAREL.UI.UGUIEventListener.Get(rePlay).onClick = OnReplayClick;
 
             // The playback page holds no stage logic; it only calls back here, and these callbacks
             // forward to StageInstanceCtrl.
             playMode.GetComponent<PlayingPage>().SetCallBack(OnPlayModePause, OnExitPlayMode, OnForwardBack, OnJumpTo, OnGetCurrent);
 
-            GameObject twoChatObj = this.twoChatBtn;
-            MILAREL.UI.UGUIEventListener.Get(twoChatObj).onClick = OnTwoChatClick;
+            MILAREL.UI.UGUIEventListener.Get(twoChatBtn).onClick = OnTwoChatClick;
 
             TwoChatMode.GetComponent<AnimEditorPage>().SetCallBack(OnExitTwoChatMode);
 
             avatorSlider.onValueChanged.AddListener(OnAvatorSliderChange);
             cameraSlider.onValueChanged.AddListener(OnCameraSliderChange);
 
-            GameObject settingObj = this.settingBtn;
-            MILAREL.UI.UGUIEventListener.Get(settingObj).onClick = OnSettingBtn;
+            MILAREL.UI.UGUIEventListener.Get(settingBtn).onClick = OnSettingBtn;
 
-            GameObject faceTracking = this.importBtn;
-            UGUIEventListener.Get(faceTracking).onClick = OnImportClick;
+            UGUIEventListener.Get(importBtn).onClick = OnImportClick;
 
             exportBtn.GetComponent<Button>().onClick.AddListener(
                 () =>

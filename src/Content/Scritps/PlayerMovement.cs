@@ -201,9 +201,7 @@ namespace Content.Scritps
                     if (Input.GetKey(KeyCode.Space) || Input.GetButton("Jump") || GALROTO.UI.InputManager.Instance.GetFloat("jump") > 0)
                     {
                         // 添加向上
-                        Vector3 f = localUp;
-
-                        _rigidbody.AddForce(f * jumpForce);
+                        _rigidbody.AddForce(localUp * jumpForce);
                         _Animator.Play("jump");
                     }
                 }

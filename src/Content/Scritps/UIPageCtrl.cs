@@ -474,7 +474,6 @@ namespace Content.Scritps
 			{
 				anchoredPosition.y = (-rect.height * 0.5f);
 			}
-			var rect1 = this.GetComponent<RectTransform>().rect;
 			if (anchoredPosition.y > rect.height * 0.5f -60 )
 			{
 				anchoredPosition.y = (rect.height * 0.5f - 60);

@@ -248,12 +248,10 @@ namespace Content.Scritps.MediaPipe
 
 //avg
 
-            var res = new Vector2(
+            return new Vector2(
                 (pupil_r.x + pupil_l.x) * 0.5f,
                 (pupil_r.y + pupil_l.y) * 0.5f
             );
-
-            return res;
         }
 
         /// <summary>

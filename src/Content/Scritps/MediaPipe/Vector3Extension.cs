@@ -34,15 +34,13 @@ namespace Content.Scritps.MediaPipe
              * @param v2 向量2
              * @return 两个向量的叉乘
              */
-            var index = ab;
-            var middle = ac;
 
             //平面法向量
             //垂直于该平面的法向量。用于确定平面的方向和计算平面与其他向量的角度。
 
 
-            var v1 = index;
-            var v2 = middle;
+            var v1 = ab;
+            var v2 = ac;
             var n1 = Vector3.Cross(v1, v2);
 
 
@@ -62,9 +60,7 @@ namespace Content.Scritps.MediaPipe
 
             // Y( pitch ) X ( roll )  Z ( yaw )
 
-            var res = new Vector3(normalizeAngle(roll) + 1, normalizeAngle(pitch), normalizeAngle(yaw));
-
-            return res;
+            return new Vector3(normalizeAngle(roll) + 1, normalizeAngle(pitch), normalizeAngle(yaw));
         }
     }
 }

@@ -45,16 +45,15 @@ namespace Content.Scritps
             {
                 var h = height();
                 var w = width();
-                var eyeWidth = h;
                 // A zero or negative height leaves the last values unchanged; w is not checked for
                 // zero.
-                if (eyeWidth>0)
+                if (h>0)
                 {
                     
-                    var all = eyeWidth / w;
+                    var heightToWidth = h / w;
                     var fullOpen = 0.285f;
 
-                    this.ratio = Mathf.Clamp(all / fullOpen,0,2);
+                    this.ratio = Mathf.Clamp(heightToWidth / fullOpen,0,2);
                     this.ratioMinMax.AddValue(ratio);
                     // InverseLerp clamps, so a ratio outside the limits gives 0 or 1.
                     var idealRatio = Mathf.InverseLerp(limitedScale.calcLimitMin, limitedScale.calcLimitMax, ratio);

@@ -17,30 +17,30 @@ namespace Content.Scritps.MediaPipe
         )
 
         {
-            var head = lm.ElementAt(21);
-            var ear = lm.ElementAt(251);
+            var topLeft = lm.ElementAt(21);
+            var topRight = lm.ElementAt(251);
 
-            var face = lm.ElementAt(397);
+            var bottomRight = lm.ElementAt(397);
 
 
-            var earCenter = lm.ElementAt(172);
-            var faceCenter = Vector4.Lerp(
-                face,
-                earCenter,
+            var bottomLeft = lm.ElementAt(172);
+            var bottomCenter = Vector4.Lerp(
+                bottomRight,
+                bottomLeft,
                 0.5f
             );
 
             return (
                 new Vector4[]
                 {
-                    head,
-                    ear,
-                    faceCenter
+                    topLeft,
+                    topRight,
+                    bottomCenter
                 },
 
                 new Vector4[]
                 {
-                    head, ear, face, earCenter
+                    topLeft, topRight, bottomRight, bottomLeft
                 }
             );
         }
@@ -48,7 +48,7 @@ namespace Content.Scritps.MediaPipe
 
         /// <summary>
         /// right runs from point 21 to 251. The plane normal becomes forward. width is the 21–251
-        /// distance, and height runs from their midpoint to faceCenter.
+        /// distance, and height runs from their midpoint to bottomCenter.
         /// </summary>
         public static CalcHeadData calcHead(IEnumerable<Vector4> lm)
         {
@@ -56,23 +56,23 @@ namespace Content.Scritps.MediaPipe
 
 
             //获取旋转角度
-            var forward = (Vector3)(plane[2] - plane[0]);
+            var down = (Vector3)(plane[2] - plane[0]);
             var right = (Vector3)(plane[1] - plane[0]);
-            var up = Vector3.Cross(forward, right);
-            var _forward = up.normalized;
+            var normal = Vector3.Cross(down, right);
+            var _forward = normal.normalized;
             var _right = right.normalized;
             // _forward is built from right, so it is perpendicular to _right, and this cross
             // product gives a unit up axis that completes an orthonormal basis.
             var _up = Vector3.Cross(_forward, _right);
-            var center3 = Vector3.Lerp(
+            var topCenter = Vector3.Lerp(
                 (Vector3)plane[0],
                 (Vector3)plane[1],
                 0.5f
             );
             var width = Vector3.Distance((Vector3)box[0], (Vector3)box[1]);
-            var height = Vector3.Distance(center3, (Vector3)plane[2]);
+            var height = Vector3.Distance(topCenter, (Vector3)plane[2]);
             var center = Vector3.Lerp(
-                center3,
+                topCenter,
                 (Vector3)plane[2],
                 0.5f
             );

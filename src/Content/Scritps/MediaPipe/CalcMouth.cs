@@ -28,12 +28,12 @@ namespace Content.Scritps.MediaPipe
 
             var horizontalDistanceA = Vector3.Distance((Vector3)eye_l_left, (Vector3)eye_r_left);
 
-            var B1 = lm.ElementAt(13);
-            var B2 = lm.ElementAt(14);
-            var A = lm.ElementAt(61);
-            var A1 = lm.ElementAt(291);
-            var verticalDistanceB = Vector3.Distance((Vector3)B1, (Vector3)B2);
-            var horizontalDistanceB = Vector3.Distance((Vector3)A, (Vector3)A1);
+            var upperLip = lm.ElementAt(13);
+            var lowerLip = lm.ElementAt(14);
+            var mouthLeft = lm.ElementAt(61);
+            var mouthRight = lm.ElementAt(291);
+            var verticalDistanceB = Vector3.Distance((Vector3)upperLip, (Vector3)lowerLip);
+            var horizontalDistanceB = Vector3.Distance((Vector3)mouthLeft, (Vector3)mouthRight);
             var ratioVertical = verticalDistanceB / verticalDistanceA;
             var ratioHorizontal = horizontalDistanceB / horizontalDistanceA;
             var ratioVertical1 = Mathf.InverseLerp(0.15f, 0.7f, ratioVertical);
@@ -45,7 +45,7 @@ namespace Content.Scritps.MediaPipe
                 verticalDistanceB / verticalDistanceA;
             ratio = Mathf.InverseLerp(0.17f, 0.5f, ratio);
             // i rises with mouth width but only once the mouth is also open, clamped to 0..1.
-            var maxCheek = Mathf.Clamp(
+            var ratioI = Mathf.Clamp(
                 Mathf.InverseLerp(
                     0f,
                     1f,
@@ -55,21 +55,21 @@ namespace Content.Scritps.MediaPipe
                 1
             );
 
-            // a, u and o are scaled by (1 - maxCheek), so a wide mouth suppresses them. Example:
-            // ratio 0.5 with maxCheek 0 → a = 0.2 + 0.3 = 0.5.
-            var pitcuruVariable = ratio * 0.4f + ratio * (1f - maxCheek) * 0.6f;
-            var upVariable = ratio * Mathf.InverseLerp(0f, 0.3f, 1f - maxCheek) * 0.1f;
-            var downVariable = (1f - maxCheek) * Mathf.InverseLerp(0.3f, 1f, ratio) * 0.4f;
+            // a, u and o are scaled by (1 - ratioI), so a wide mouth suppresses them. Example:
+            // ratio 0.5 with ratioI 0 → a = 0.2 + 0.3 = 0.5.
+            var ratioA = ratio * 0.4f + ratio * (1f - ratioI) * 0.6f;
+            var ratioU = ratio * Mathf.InverseLerp(0f, 0.3f, 1f - ratioI) * 0.1f;
+            var ratioO = (1f - ratioI) * Mathf.InverseLerp(0.3f, 1f, ratio) * 0.4f;
 
             return new()
             {
                 x = ratioHorizontal1,
                 y = ratioVertical1,
-                a = pitcuruVariable,
-                i = maxCheek,
-                u = upVariable,
-                e = Mathf.InverseLerp(0.2f, 1f, upVariable) * (1f - maxCheek) * 0.3f,
-                o = downVariable
+                a = ratioA,
+                i = ratioI,
+                u = ratioU,
+                e = Mathf.InverseLerp(0.2f, 1f, ratioU) * (1f - ratioI) * 0.3f,
+                o = ratioO
             };
         }
     }

@@ -45,18 +45,18 @@ namespace Content.Scritps.MediaPipe
 
 
             var n1_norm = n1.normalized;
-            var palm_dir = v1.normalized;
-            var _rotation = Vector3.Cross(n1_norm, palm_dir);
+            var ab_norm = v1.normalized;
+            var _rotation = Vector3.Cross(n1_norm, ab_norm);
 
 
-            // Basis: z = n1_norm, y = palm_dir, x = rotation
+            // Basis: z = n1_norm, y = ab_norm, x = rotation
 
 
-            // Euler angles from rotation matrix R = [rotation, palm_dir, n1_norm]
+            // Euler angles from rotation matrix R = [rotation, ab_norm, n1_norm]
 
             var roll = Mathf.Atan2(-n1_norm.y, n1_norm.z); // rotation X
             var pitch = Mathf.Asin(n1_norm.x); // rotation Y
-            var yaw = Mathf.Atan2(-_rotation.x, palm_dir.x); // rotation Z
+            var yaw = Mathf.Atan2(-_rotation.x, ab_norm.x); // rotation Z
 
             // Y( pitch ) X ( roll )  Z ( yaw )
 

@@ -65,15 +65,15 @@ namespace Content.Scritps.MediaPipe
             // product gives a unit up axis that completes an orthonormal basis.
             var _up = Vector3.Cross(_forward, _right);
             var topCenter = Vector3.Lerp(
-                (Vector3)plane[0],
-                (Vector3)plane[1],
+                plane[0],
+                plane[1],
                 0.5f
             );
-            var width = Vector3.Distance((Vector3)box[0], (Vector3)box[1]);
-            var height = Vector3.Distance(topCenter, (Vector3)plane[2]);
+            var width = Vector3.Distance(box[0], box[1]);
+            var height = Vector3.Distance(topCenter, plane[2]);
             var center = Vector3.Lerp(
                 topCenter,
-                (Vector3)plane[2],
+                plane[2],
                 0.5f
             );
 

@@ -23,17 +23,17 @@ namespace Content.Scritps.MediaPipe
 
             var eye_r_left = lm.ElementAt(263);
 
-            var verticalDistanceA = Vector3.Distance((Vector3)eye_l_right, (Vector3)eye_r_right);
+            var verticalDistanceA = Vector3.Distance(eye_l_right, eye_r_right);
 
 
-            var horizontalDistanceA = Vector3.Distance((Vector3)eye_l_left, (Vector3)eye_r_left);
+            var horizontalDistanceA = Vector3.Distance(eye_l_left, eye_r_left);
 
             var upperLip = lm.ElementAt(13);
             var lowerLip = lm.ElementAt(14);
             var mouthLeft = lm.ElementAt(61);
             var mouthRight = lm.ElementAt(291);
-            var verticalDistanceB = Vector3.Distance((Vector3)upperLip, (Vector3)lowerLip);
-            var horizontalDistanceB = Vector3.Distance((Vector3)mouthLeft, (Vector3)mouthRight);
+            var verticalDistanceB = Vector3.Distance(upperLip, lowerLip);
+            var horizontalDistanceB = Vector3.Distance(mouthLeft, mouthRight);
             var ratioVertical = verticalDistanceB / verticalDistanceA;
             var ratioHorizontal = horizontalDistanceB / horizontalDistanceA;
             var ratioVertical1 = Mathf.InverseLerp(0.15f, 0.7f, ratioVertical);

@@ -61,7 +61,7 @@ public class TouchHelpMono : MonoBehaviour
                 moveDir.x = deltaPosition.x / Screen.width;
                 moveDir.y = deltaPosition.y / Screen.height; 
 
-                _twoTouch = (TwoTouch)(Input.touchCount == 2 ? 2 : 3);
+                _twoTouch = Input.touchCount == 2 ? TwoTouch.Two_move : TwoTouch.Three_move;
             }
         }
     }

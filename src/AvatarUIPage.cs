@@ -286,7 +286,7 @@ public class AvatarUIPage : MonoBehaviour
     }
 
 
-    private void OnTpose(GameObject pose)
+    private void OnTpose(GameObject obj)
     {
         editMode.SetActive(false);
         animEditorMode.SetActive(true);

@@ -21,9 +21,9 @@ public class ExceptionPage : MonoBehaviour
     /// <summary>
     /// Activates the popup before setting its text, so it can be called while the page is hidden.
     /// </summary>
-    public void ShowTips(string pleaseInputStageName)
+    public void ShowTips(string message)
     {
         gameObject.SetActive(true);
-        desc.text = pleaseInputStageName;
+        desc.text = message;
     }
 }

@@ -121,7 +121,7 @@ public class FaceTracingPage : MonoBehaviour
         _pipeline.Dispose();
         Destroy(_material);
     }
-    bool up = true;
+    bool portrait = true;
     void Update()
     {
         if (Input.GetMouseButtonDown(0))
@@ -131,7 +131,7 @@ public class FaceTracingPage : MonoBehaviour
 
         // Rebuilds the sizes only when the screen turns between portrait and landscape, checking
         // each frame.
-        if ((Screen.width <= Screen.height) != up)
+        if ((Screen.width <= Screen.height) != portrait)
         {
             ResetImageSize();
         }
@@ -140,11 +140,11 @@ public class FaceTracingPage : MonoBehaviour
     }
     private void ResetImageSize()
     {
-        up = Screen.width <= Screen.height;
+        portrait = Screen.width <= Screen.height;
 
         // Portrait uses 400x700 on screen and a 1080x1920 capture; landscape swaps both.
-        cameraContent.GetComponent<RectTransform>().sizeDelta = up ? new Vector2(400, 700) : new Vector2(700, 400);
-        _webcam.ResetRTSize(up ? new Vector2Int(1080, 1920) : new Vector2Int(1920, 1080));
+        cameraContent.GetComponent<RectTransform>().sizeDelta = portrait ? new Vector2(400, 700) : new Vector2(700, 400);
+        _webcam.ResetRTSize(portrait ? new Vector2Int(1080, 1920) : new Vector2Int(1920, 1080));
     }
 
     /// <summary>

@@ -113,23 +113,23 @@ namespace Content.Scritps
 
     public void ShowMenu(Vector2 position)
     {
-      var a = GetComponent<RectTransform>();
-      if (a)
+      var rectTransform = GetComponent<RectTransform>();
+      if (rectTransform)
       {
         // Converts a screen position into canvas units using the ratio of the root canvas width to
         // the screen width.
         var canvasSize = UIPageCtrl.Instance.GetComponent<RectTransform>().sizeDelta;
         var menuPos = position * (canvasSize.x / Screen.width);
-        float w = a.rect.width;
-        float h = a.rect.height;
+        float w = rectTransform.rect.width;
+        float h = rectTransform.rect.height;
         // Clamps the center so the whole menu stays within the canvas.
         menuPos.y = Mathf.Max(Mathf.Min(menuPos.y, canvasSize.y - h / 2), h / 2);
         menuPos.x = Mathf.Max(Mathf.Min(menuPos.x, canvasSize.x - w / 2), w / 2);
-        a.pivot = Vector2.one * 0.5f;
-        a.anchorMin = Vector2.zero;
-        a.anchorMax = Vector2.zero;
-        a.anchoredPosition = menuPos;
-        a.gameObject.SetActive(true);
+        rectTransform.pivot = Vector2.one * 0.5f;
+        rectTransform.anchorMin = Vector2.zero;
+        rectTransform.anchorMax = Vector2.zero;
+        rectTransform.anchoredPosition = menuPos;
+        rectTransform.gameObject.SetActive(true);
       }
     }
   }

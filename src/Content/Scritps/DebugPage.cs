@@ -69,17 +69,17 @@ public class DebugPage : MonoBehaviour
 
     void ResetDropDwon()
     {
-       var tid = TTSCtrl.GetSpeakders();
-       if (tid == null)
+       var speakers = TTSCtrl.GetSpeakders();
+       if (speakers == null)
        {
            return;
 
        }
        // Builds the options list from the speaker ids, but the list is not assigned to anything.
-       List<TMP_Dropdown.OptionData> newOptions = new List<TMP_Dropdown.OptionData>(tid.Count);
-       for (int i = 0; i < tid.Count; i++)
+       List<TMP_Dropdown.OptionData> newOptions = new List<TMP_Dropdown.OptionData>(speakers.Count);
+       for (int i = 0; i < speakers.Count; i++)
        {
-           newOptions.Add(new TMP_Dropdown.OptionData() { text= tid[i]});
+           newOptions.Add(new TMP_Dropdown.OptionData() { text= speakers[i]});
        } 
        
     }

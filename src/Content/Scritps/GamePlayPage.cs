@@ -19,10 +19,10 @@ namespace Content.Scritps
         private void OnBindCamera(bool arg0)
         {
             // Only the avatar's flag is updated here; the CameraMovement lookup has no effect.
-            var v = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
+            var cameraObj = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
             var avatar = HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator).GetResObject();
             avatar.GetComponent<PlayerMovement>().bindCamera = arg0;
-            var cameraMove = v.GetComponent<CameraMovement>();
+            var cameraMove = cameraObj.GetComponent<CameraMovement>();
         }
 
         public void OnEnable()
@@ -41,22 +41,22 @@ namespace Content.Scritps
         /// </summary>
         void ExitGamePlayMode()
         {
-            var b = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
-            var CHBase = HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator);
+            var cameraObj = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
+            var avatarCtrl = HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator);
 
-            GlobalInteraction.avatarGameData.editCameraPose = b.transform.localPosition;
-            GlobalInteraction.avatarGameData.editCameraRotation = b.transform.localEulerAngles;
-            GlobalInteraction.avatarGameData.avatarPos = CHBase.GetResObject().transform.localPosition;
-            GlobalInteraction.avatarGameData.avatarEuler = CHBase.GetResObject().transform.localEulerAngles;
+            GlobalInteraction.avatarGameData.editCameraPose = cameraObj.transform.localPosition;
+            GlobalInteraction.avatarGameData.editCameraRotation = cameraObj.transform.localEulerAngles;
+            GlobalInteraction.avatarGameData.avatarPos = avatarCtrl.GetResObject().transform.localPosition;
+            GlobalInteraction.avatarGameData.avatarEuler = avatarCtrl.GetResObject().transform.localEulerAngles;
 
             //whenExit
-            b.GetComponent<CameraInterController>().enabled = true;
-            b.GetComponent<RuntimeGizmos.TransformGizmo>().enabled = true; //启动Gizmo
+            cameraObj.GetComponent<CameraInterController>().enabled = true;
+            cameraObj.GetComponent<RuntimeGizmos.TransformGizmo>().enabled = true; //启动Gizmo
             // The play-mode components are destroyed rather than disabled, so EnterGamePlayMode
             // adds them again on the next entry.
-            GameObject.Destroy(b.GetComponent<CameraMovement>());
-            GameObject.Destroy(CHBase.GetResObject().GetComponent<PlayerMovement>());
-            Util.ResetTrans(CHBase.GetResObject().transform);
+            GameObject.Destroy(cameraObj.GetComponent<CameraMovement>());
+            GameObject.Destroy(avatarCtrl.GetResObject().GetComponent<PlayerMovement>());
+            Util.ResetTrans(avatarCtrl.GetResObject().transform);
             EnvInstanceCtrl.Instance.GetScene().RemoveCollider();
             VRMInstanceCtrl.Instance.ResumeCameraToHomeEditor();
         }
@@ -66,22 +66,22 @@ namespace Content.Scritps
             // The scene collider is bound before PlayerMovement is added, so the avatar has ground
             // to move on from its first frame.
             EnvInstanceCtrl.Instance.GetScene().BindCollider();
-            var b = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
+            var cameraObj = EnvInstanceCtrl.Instance.GetCamera().GetResObject();
             //closeCameraCtrl and Gizmo
-            b.GetComponent<CameraInterController>().enabled = false;
-            b.GetComponent<RuntimeGizmos.TransformGizmo>().enabled = false;
+            cameraObj.GetComponent<CameraInterController>().enabled = false;
+            cameraObj.GetComponent<RuntimeGizmos.TransformGizmo>().enabled = false;
 
-            var CHBase = HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator);
-            var playerCtl = Util.AddMissingComponent<PlayerMovement>(CHBase.GetResObject());
-            playerCtl.followCamera = b;
+            var avatarCtrl = HomeInstanceCtrl.Instance.GetSceneAvatarCtrl().GetCtrl(ItemType.Avator);
+            var playerCtl = Util.AddMissingComponent<PlayerMovement>(avatarCtrl.GetResObject());
+            playerCtl.followCamera = cameraObj;
             playerCtl.bindCamera = bindCamera.isOn;
-            Util.AddMissingComponent<CameraMovement>(b).player = CHBase.GetResObject();
+            Util.AddMissingComponent<CameraMovement>(cameraObj).player = avatarCtrl.GetResObject();
 
             // Restores the poses saved on the last exit, so play mode resumes where it was left.
-            b.transform.localPosition = GlobalInteraction.avatarGameData.editCameraPose;
-            b.transform.localEulerAngles = GlobalInteraction.avatarGameData.editCameraRotation;
-            CHBase.GetResObject().transform.localPosition = GlobalInteraction.avatarGameData.avatarPos;
-            CHBase.GetResObject().transform.localEulerAngles = GlobalInteraction.avatarGameData.avatarEuler;
+            cameraObj.transform.localPosition = GlobalInteraction.avatarGameData.editCameraPose;
+            cameraObj.transform.localEulerAngles = GlobalInteraction.avatarGameData.editCameraRotation;
+            avatarCtrl.GetResObject().transform.localPosition = GlobalInteraction.avatarGameData.avatarPos;
+            avatarCtrl.GetResObject().transform.localEulerAngles = GlobalInteraction.avatarGameData.avatarEuler;
         }
     }
 }

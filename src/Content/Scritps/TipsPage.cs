@@ -18,9 +18,9 @@ namespace Content.Scritps
         /// <summary>
         /// The argument is a text key looked up through TextManager, not the shown text itself.
         /// </summary>
-        public void ShowTips(string pleaseInputStageName)
+        public void ShowTips(string key)
         {
-            string showingContent = TextManager.GetText(pleaseInputStageName);
+            string showingContent = TextManager.GetText(key);
             this.gameObject.SetActive(true);
             desc.text = showingContent;
         }

@@ -53,10 +53,10 @@ namespace Content.Scritps
 
         private void OnMoveScale(Transform arg1, PointerEventData eventData)
         {
-            Vector2 tmp = eventData.delta;
+            Vector2 delta = eventData.delta;
             // Turns the drag delta into a scale change relative to content size; dragging left or
             // up grows it. Example: 20 px left on a 400-wide rect adds 0.05.
-            Vector2 v = new Vector2(-tmp.x / _parentRect.rect.width, tmp.y / _parentRect.rect.height);
+            Vector2 v = new Vector2(-delta.x / _parentRect.rect.width, delta.y / _parentRect.rect.height);
             // The axis with the larger magnitude is copied to the other, so scaling stays uniform.
             if (Mathf.Abs(v.x) > Mathf.Abs(v.y))
             {

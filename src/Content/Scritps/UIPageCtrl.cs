@@ -110,12 +110,12 @@ namespace Content.Scritps
 			HidePage("ProfilePage");
 		}
 
-		public void ShowTips(string pleaseInputStageName)
+		public void ShowTips(string key)
 		{
 			// Tips are also new instances, so a tip never replaces a page that is already showing.
 			var ui  = ShowPage("TipsPage", newInstance: true);
 			var tip = ui.GetComponent<TipsPage>();
-			tip.ShowTips(pleaseInputStageName);
+			tip.ShowTips(key);
 		}
 
 		public void ShowZipModelSelect(string zipDirPath,ItemType _itemType)

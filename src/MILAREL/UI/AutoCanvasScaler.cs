@@ -8,7 +8,7 @@ namespace MILAREL.UI{
     [ExecuteAlways]
     public class AutoCanvasScaler : MonoBehaviour
         {
-            private bool up;
+            private bool portrait;
 
             private void Start()
             {
@@ -19,7 +19,7 @@ namespace MILAREL.UI{
             {
                 // Reapplies only when the orientation flips, not every frame. A square screen
                 // counts as portrait.
-                if ((Screen.width <= Screen.height) != up)
+                if ((Screen.width <= Screen.height) != portrait)
                 {
                     OnScreenOrientationChanged();
                 }
@@ -27,9 +27,9 @@ namespace MILAREL.UI{
 
             private void OnScreenOrientationChanged()
             {
-                up = (Screen.width <= Screen.height);
+                portrait = (Screen.width <= Screen.height);
 
-                GetComponent<CanvasScaler>().referenceResolution = !up ?
+                GetComponent<CanvasScaler>().referenceResolution = !portrait ?
                     new Vector2(1920f, 1080f) : new Vector2(1080f, 1080f);
             }
         }

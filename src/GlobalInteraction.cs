@@ -157,9 +157,9 @@ public class GlobalInteraction
 
     public static object Invoke(GlobalInteractionMessageId id, object obj = null)
     {
-        if (onActions.TryGetValue(id, out Func<object, object> toB))
+        if (onActions.TryGetValue(id, out Func<object, object> handlers))
         {
-            if (toB == null)
+            if (handlers == null)
             {
                 Debug.LogError(" register id is nil:" + id.ToString());
                 return null;
@@ -167,7 +167,7 @@ public class GlobalInteraction
 
             // With several handlers on one id, every one runs but only the last one's return value
             // comes back.
-            return toB.Invoke(obj);
+            return handlers.Invoke(obj);
         }
         else
         {

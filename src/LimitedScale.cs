@@ -26,12 +26,12 @@ public class LimitedScale
         _limitminScale = minScale;
         _limitmaxScale = maxScale;
 
-        var g = _limitmax - _limitmin;
+        var range = _limitmax - _limitmin;
 
         // Each scale step moves a limit by twice the range: with limits 0.9 and 1.2 and a min
         // scale of 0.6, calcLimitMin is 0.9 + 0.1 × 0.3 × 2 = 0.96.
-        calcLimitMin = _limitmin + (_limitminScale - 0.5f) * g * 2;
-        calcLimitMax = _limitmax + (_limitmaxScale - 0.5f) * g * 2;
+        calcLimitMin = _limitmin + (_limitminScale - 0.5f) * range * 2;
+        calcLimitMax = _limitmax + (_limitmaxScale - 0.5f) * range * 2;
 
         // The range is never inverted; if the min goes past the max, both end up equal.
         if (calcLimitMin > calcLimitMax)

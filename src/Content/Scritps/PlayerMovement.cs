@@ -211,9 +211,9 @@ namespace Content.Scritps
                 // Starts 0.1 above the position (minus down is up) so the ray is not begun inside
                 // the floor; reaches 2 units down.
                 Ray r = new Ray(transform.position - Vector3.down * 0.1f, Vector3.down);
-                RaycastHit[] temp = new RaycastHit[1];
-                int group = Physics.RaycastNonAlloc(r, temp, 2.0f, 1 << LayerMask.NameToLayer("Default"));
-                if (group <= 0)
+                RaycastHit[] hits = new RaycastHit[1];
+                int hitCount = Physics.RaycastNonAlloc(r, hits, 2.0f, 1 << LayerMask.NameToLayer("Default"));
+                if (hitCount <= 0)
                 {
                     // With nothing below, the body turns kinematic and hovers; the next collision
                     // makes it dynamic again.
@@ -238,18 +238,18 @@ namespace Content.Scritps
         }
 
         /// <summary>
-        /// Blocks new movement and attacks for p1 seconds, then the coroutine clears attacking.
+        /// Blocks new movement and attacks for duration seconds, then the coroutine clears attacking.
         /// </summary>
-        void StartAttack(string combo, int p1)
+        void StartAttack(string anim, int duration)
         {
             attacking = true;
-            _Animator.Play(combo);
-            StartCoroutine(EndAttack(p1));
+            _Animator.Play(anim);
+            StartCoroutine(EndAttack(duration));
         }
 
-        private System.Collections.IEnumerator EndAttack(int p1)
+        private System.Collections.IEnumerator EndAttack(int duration)
         {
-            yield return new WaitForSeconds(p1);
+            yield return new WaitForSeconds(duration);
             attacking = false;
         }
 

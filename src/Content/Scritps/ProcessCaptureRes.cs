@@ -149,11 +149,11 @@ namespace  Content.Scritps
         /// </summary>
         private static NFSOProcessItem PopOpenedFile()
         {
-            NFSOProcessItem openedFile=null;
+            NFSOProcessItem item=null;
             lock (obj)
-                nfsoProcessItems.TryDequeue(out openedFile);
+                nfsoProcessItems.TryDequeue(out item);
             
-            return openedFile;
+            return item;
         }
 
         public static void PushOpenedFile(OpenedFile openedFile, ItemType itemType)

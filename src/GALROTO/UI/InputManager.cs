@@ -130,10 +130,10 @@ namespace GALROTO.UI
         {
             if (action != null)
             {
-                if (dict.TryGetValue(name, out var keyCode))
+                if (dict.TryGetValue(name, out var callback))
                 {
-                    keyCode += action;
-                    dict[name] = keyCode;
+                    callback += action;
+                    dict[name] = callback;
                 }
                 else
                 {

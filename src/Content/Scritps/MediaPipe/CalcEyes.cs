@@ -136,17 +136,17 @@ namespace Content.Scritps.MediaPipe
             int[] pupils
         )
         {
-            var irisLeft = lm.ElementAt(eyes[0]);
-            var irisRight = lm.ElementAt(eyes[1]);
+            var eyeOuterCorner = lm.ElementAt(eyes[0]);
+            var eyeInnerCorner = lm.ElementAt(eyes[1]);
 
-            var irisDistance = Vector2.Distance(
-                irisLeft,
-                irisRight
+            var eyeWidth = Vector2.Distance(
+                eyeOuterCorner,
+                eyeInnerCorner
             );
 
             var midPoint = Vector2.Lerp(
-                irisLeft,
-                irisRight,
+                eyeOuterCorner,
+                eyeInnerCorner,
                 0.5f
             );
 
@@ -156,10 +156,10 @@ namespace Content.Scritps.MediaPipe
             var pointX = midPoint.x - pupilPoint.x;
             // The midpoint is raised by 7.5% of the corner distance before the vertical offset is
             // taken.
-            var pointY = midPoint.y - irisDistance * 0.075f - pupilPoint.y;
+            var pointY = midPoint.y - eyeWidth * 0.075f - pupilPoint.y;
 
-            var normalizeX = pointX / ((irisDistance) / 2);
-            var normalizeY = pointY / ((irisDistance) / 4);
+            var normalizeX = pointX / ((eyeWidth) / 2);
+            var normalizeY = pointY / ((eyeWidth) / 4);
 
             normalizeX *= 4;
             normalizeY *= 4;

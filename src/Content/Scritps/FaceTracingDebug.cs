@@ -98,7 +98,7 @@ namespace Content.Scritps
                         // ElementAt is called once per vertex, so the loop assumes the array holds
                         // at least 468 entries.
                         var face_v = (float4)faceArr.ElementAt(i);
-                        faceNodes[i].transform.localPosition = (Vector3)face_v.xyz;
+                        faceNodes[i].transform.localPosition = face_v.xyz;
                     }
                 }
 

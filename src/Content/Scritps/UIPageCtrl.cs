@@ -110,12 +110,12 @@ namespace Content.Scritps
 			HidePage("ProfilePage");
 		}
 
-		public void ShowTips(string pleaseInputStageName)
+		public void ShowTips(string key)
 		{
 			// Tips are also new instances, so a tip never replaces a page that is already showing.
 			var ui  = ShowPage("TipsPage", newInstance: true);
 			var tip = ui.GetComponent<TipsPage>();
-			tip.ShowTips(pleaseInputStageName);
+			tip.ShowTips(key);
 		}
 
 		public void ShowZipModelSelect(string zipDirPath,ItemType _itemType)
@@ -474,7 +474,6 @@ namespace Content.Scritps
 			{
 				anchoredPosition.y = (-rect.height * 0.5f);
 			}
-			var rect1 = this.GetComponent<RectTransform>().rect;
 			if (anchoredPosition.y > rect.height * 0.5f -60 )
 			{
 				anchoredPosition.y = (rect.height * 0.5f - 60);

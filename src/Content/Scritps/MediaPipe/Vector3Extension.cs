@@ -34,37 +34,33 @@ namespace Content.Scritps.MediaPipe
              * @param v2 向量2
              * @return 两个向量的叉乘
              */
-            var index = ab;
-            var middle = ac;
 
             //平面法向量
             //垂直于该平面的法向量。用于确定平面的方向和计算平面与其他向量的角度。
 
 
-            var v1 = index;
-            var v2 = middle;
+            var v1 = ab;
+            var v2 = ac;
             var n1 = Vector3.Cross(v1, v2);
 
 
             var n1_norm = n1.normalized;
-            var palm_dir = v1.normalized;
-            var _rotation = Vector3.Cross(n1_norm, palm_dir);
+            var ab_norm = v1.normalized;
+            var _rotation = Vector3.Cross(n1_norm, ab_norm);
 
 
-            // Basis: z = n1_norm, y = palm_dir, x = rotation
+            // Basis: z = n1_norm, y = ab_norm, x = rotation
 
 
-            // Euler angles from rotation matrix R = [rotation, palm_dir, n1_norm]
+            // Euler angles from rotation matrix R = [rotation, ab_norm, n1_norm]
 
             var roll = Mathf.Atan2(-n1_norm.y, n1_norm.z); // rotation X
             var pitch = Mathf.Asin(n1_norm.x); // rotation Y
-            var yaw = Mathf.Atan2(-_rotation.x, palm_dir.x); // rotation Z
+            var yaw = Mathf.Atan2(-_rotation.x, ab_norm.x); // rotation Z
 
             // Y( pitch ) X ( roll )  Z ( yaw )
 
-            var res = new Vector3(normalizeAngle(roll) + 1, normalizeAngle(pitch), normalizeAngle(yaw));
-
-            return res;
+            return new Vector3(normalizeAngle(roll) + 1, normalizeAngle(pitch), normalizeAngle(yaw));
         }
     }
 }

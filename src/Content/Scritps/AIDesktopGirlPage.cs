@@ -60,7 +60,7 @@ public class AIDesktopGirlPage : MonoBehaviour
         {
             case "ImportVRoid":
                 menuObj.gameObject.SetActive(false);
-                VRiudHubRoutes.ShowCharacterModels();
+                VRoidHubRoutes.ShowCharacterModels();
                 break;
             case "ImportAvatar":
                 menuObj.gameObject.SetActive(false);

@@ -34,19 +34,19 @@ namespace Content.Scritps
         /// </summary>
         private void OnDisable()
         {
-            foreach (var VARIABLE in faceNodes)
+            foreach (var node in faceNodes)
             {
-                GameObject.Destroy(VARIABLE);
+                GameObject.Destroy(node);
             }
 
-            foreach (var VARIABLE in eyeLNodes)
+            foreach (var node in eyeLNodes)
             {
-                GameObject.Destroy(VARIABLE);
+                GameObject.Destroy(node);
             }
 
-            foreach (var VARIABLE in eyeRNodes)
+            foreach (var node in eyeRNodes)
             {
-                GameObject.Destroy(VARIABLE);
+                GameObject.Destroy(node);
             }
 
             faceNodes.Clear();
@@ -129,19 +129,19 @@ namespace Content.Scritps
         /// </summary>
         private void OnValidate()
         {
-            foreach (var VARIABLE in faceNodes)
+            foreach (var node in faceNodes)
             {
-                VARIABLE.SetActive(showHeadSphere);
+                node.SetActive(showHeadSphere);
             }
 
-            foreach (var VARIABLE in eyeLNodes)
+            foreach (var node in eyeLNodes)
             {
-                VARIABLE.SetActive(showEyeSphere);
+                node.SetActive(showEyeSphere);
             }
 
-            foreach (var VARIABLE in eyeRNodes)
+            foreach (var node in eyeRNodes)
             {
-                VARIABLE.SetActive(showEyeSphere);
+                node.SetActive(showEyeSphere);
             }
         }
     }

@@ -64,7 +64,7 @@ namespace Content.Scritps
 
         void OnVRoidHubOpen(GameObject obj)
         {
-            VRiudHubRoutes.ShowCharacterModels();
+            VRoidHubRoutes.ShowCharacterModels();
         }
 
         private void OnEnable()

@@ -6,7 +6,7 @@ namespace Content.Scritps
     /// <summary>
     /// Static entry points that open the VRoid Hub page and forward calls to its Routes component.
     /// </summary>
-    public class VRiudHubRoutes
+    public class VRoidHubRoutes
     {
         public static void ShowCharacterModels()
         {

@@ -115,7 +115,7 @@ namespace Content.Scritps.Ctrl.ItemCtrl
                     UIPageCtrl.Instance.ShowProgress(0);
                     // In this branch newObj stays null. Binding happens later, in the callback,
                     // through PlayResData.
-                    VRiudHubRoutes
+                    VRoidHubRoutes
                         .GetCharacterModel(resItem.name,
                             delegate(CharacterModelDetail detail, byte[] bytes)
                             {
